@@ -1047,14 +1047,6 @@ internal static class CraftingPanel
 		if (selected != _currentGroup) SelectGroup(selected);
 	}
 
-	private static int GetCraftMultiplier()
-	{
-		InventoryGui gui = InventoryGui.instance;
-		// Multi-craft applies only when not upgrading and while the modifier is held.
-		return gui.m_craftUpgradeItem == null && (ZInput.GetButton("AltPlace") || ZInput.GetButton("JoyLStick")) ? gui.m_multiCraftAmount : 1;
-	}
-
-	public static int GetCraftAmount(this ItemData item) => item.m_stack * GetCraftMultiplier();
 
 	private static int GetAmount(this Recipe recipe)
 	{

@@ -1497,5 +1497,14 @@ namespace SyleMex.Section
         }
 
         #endregion
+
+        private static int GetCraftMultiplier()
+        {
+            InventoryGui gui = InventoryGui.instance;
+            // Multi-craft applies only when not upgrading and while the modifier is held.
+            return gui.m_craftUpgradeItem == null && (ZInput.GetButton("AltPlace") || ZInput.GetButton("JoyLStick")) ? gui.m_multiCraftAmount : 1;
+        }
+
+        public static int GetCraftAmount(this ItemDrop.ItemData item) => item.m_stack * GetCraftMultiplier();
     }
 }

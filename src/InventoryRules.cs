@@ -59,7 +59,7 @@ internal static class InventoryRules
     // EmptyTypes selects the parameterless overload.
     var getAllItemsMethod = AccessTools.Method(typeof(Inventory), "GetAllItems", System.Type.EmptyTypes);
     var getAllItemsIntercept = ((System.Func<Inventory, List<ItemDrop.ItemData>>)GetAllItemsIntercept).Method;
-    return MethodReplacer(codes, getAllItemsMethod, getAllItemsIntercept);
+    return Transpilers.MethodReplacer(codes, getAllItemsMethod, getAllItemsIntercept);
   }
 
   [HarmonyPrefix]

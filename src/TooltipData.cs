@@ -4,6 +4,15 @@ using Zen.Lib;
 namespace SyleMex.Section;
 
 /// <summary>
+/// A tooltip's two texts: the full detail and the compact summary.
+/// </summary>
+internal interface ITooltipData
+{
+	string Detail();
+	string Summary();
+}
+
+/// <summary>
 /// Tooltip with fixed detail and summary strings.
 /// </summary>
 internal class TooltipData: ITooltipData

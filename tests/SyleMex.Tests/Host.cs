@@ -1,0 +1,34 @@
+using System;
+using System.IO;
+using BepInEx;
+using BepInEx.Bootstrap;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace SyleMex.Tests;
+
+/// <summary>The host's part: BepInEx loads the plugin once per run; each test starts a fresh world.</summary>
+internal static class Host
+{
+    private static bool _loaded;
+
+    public static void Load()
+    {
+        if (_loaded) return;
+        _loaded = true;
+        Paths.ConfigPath = Path.Combine(Path.GetTempPath(), "SyleMex.Tests", Guid.NewGuid().ToString("N"));
+        Chainloader.Start(Path.Combine(AppContext.BaseDirectory, "SyleMex.dll"));
+    }
+
+    /// <summary>Loads the plugin, starts a world with a local player and runs one frame.</summary>
+    public static Player StartWorld()
+    {
+        Load();
+        Engine.Reset();
+        Player player = WorldSetup.StartWorld();
+        Engine.RunFrames();
+        return player;
+    }
+}

@@ -1,0 +1,54 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using BepInEx.Bootstrap;
+using BepInEx.Configuration;
+using HarmonyLib;
+using UnityEngine;
+using Xunit;
+
+namespace SyleMex.Tests;
+
+public class StartTests
+{
+    private static readonly string[] PatchNames = { "Prefix", "Postfix", "Transpiler", "Finalizer" };
+
+    private static bool IsPatchMethod(MethodInfo method) =>
+        method.GetCustomAttributes().Any(a => a is HarmonyPrefix or HarmonyPostfix or HarmonyTranspiler or HarmonyFinalizer)
+        || (PatchNames.Contains(method.Name) && method.DeclaringType!.GetCustomAttribute<HarmonyPatch>() != null);
+
+    [Fact]
+    public void ChainloaderLoadsPluginAppliesEveryPatchAndBindsDefaults()
+    {
+        Host.Load();
+
+        Assert.IsType<Plugin>(Chainloader.PluginInfos[Plugin.PluginGUID].Instance);
+
+        Assembly mod = typeof(Plugin).Assembly;
+        HashSet<MethodInfo> expected = mod.GetTypes()
+            .SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            .Where(IsPatchMethod).ToHashSet();
+        HashSet<MethodInfo> applied = Harmony.GetAllPatchedMethods()
+            .Select(Harmony.GetPatchInfo)
+            .SelectMany(p => p.Prefixes.Concat(p.Postfixes).Concat(p.Transpilers).Concat(p.Finalizers))
+            .Where(p => p.owner == Plugin.PluginGUID).Select(p => p.PatchMethod).ToHashSet();
+        Assert.NotEmpty(expected);
+        Assert.Empty(expected.Except(applied).Select(m => $"{m.DeclaringType!.Name}.{m.Name}"));
+
+        ConfigEntryBase[] entries = typeof(Configs).GetFields(BindingFlags.Static | BindingFlags.Public)
+            .Select(f => f.GetValue(null)).OfType<ConfigEntryBase>().ToArray();
+        Assert.True(entries.Length > 40);
+        Assert.All(entries, e => Assert.Equal(e.DefaultValue, e.BoxedValue));
+        Assert.Equal(5f, QualitySettings.lodBias);
+    }
+
+    [Fact]
+    public void WorldStartsRunsFramesAndEnds()
+    {
+        Player player = Host.StartWorld();
+        Assert.Same(player, Player.m_localPlayer);
+        Engine.RunFrames(10);
+        WorldSetup.EndWorld();
+        Assert.False(Player.m_localPlayer);
+    }
+}
