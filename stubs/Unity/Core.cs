@@ -26,7 +26,10 @@ public class Object
 
     public static void Destroy(Object obj) { if (obj) Engine.pending.Add(obj); }
     public static void DestroyImmediate(Object obj) { if (obj) Engine.DestroyNow(obj); }
-    public static void DontDestroyOnLoad(Object target) { }
+    public static void DontDestroyOnLoad(Object target)
+    {
+        if ((target as GameObject ?? (target as Component)?.gameObject) is { } go) Engine.kept.Add(go.transform.root.gameObject);
+    }
 
     public static T Instantiate<T>(T original, Transform parent = null, bool worldPositionStays = false) where T : Object =>
         (T)Engine.Clone(original, parent, worldPositionStays);

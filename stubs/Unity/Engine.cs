@@ -14,6 +14,9 @@ public static class Engine
     internal static readonly List<GameObject> objects = new();
     internal static readonly List<Object> pending = new();
     internal static readonly List<Object> assets = new();
+    // Objects passed to DontDestroyOnLoad outlive Reset, as they outlive a scene change.
+    internal static readonly HashSet<GameObject> kept = new();
+    static bool Kept(GameObject o) => kept.Contains(o.transform.root.gameObject);
     static readonly Dictionary<(Type, string), MethodInfo> messages = new();
     internal static int frame;
 
@@ -36,20 +39,20 @@ public static class Engine
         }
     }
 
-    // Destroys every object at once (OnDisable/OnDestroy run), forgets loaded assets (they stay usable) and resets Time and Input.
+    // Destroys every object but the kept ones at once (OnDisable/OnDestroy run), forgets loaded assets (they stay usable) and resets Time and Input.
     public static void Reset()
     {
         try
         {
-            for (int i = 0; i < 10 && objects.Count > 0; i++)
+            for (int i = 0; i < 10 && objects.Any(o => !Kept(o)); i++)
             {
-                foreach (var root in objects.Where(o => !o.transform.parentT).ToList()) DestroyNow(root);
+                foreach (var root in objects.Where(o => !o.transform.parentT && !Kept(o)).ToList()) DestroyNow(root);
                 FlushDestroy();
             }
         }
         finally
         {
-            objects.Clear();
+            objects.RemoveAll(o => !Kept(o));
             pending.Clear();
             assets.Clear();
             Time.Reset();

@@ -1,7 +1,9 @@
 using System;
 using System.IO;
+using System.Reflection;
 using BepInEx;
 using BepInEx.Bootstrap;
+using BepInEx.Configuration;
 using UnityEngine;
 using Xunit;
 
@@ -22,11 +24,16 @@ internal static class Host
         Chainloader.Start(Path.Combine(AppContext.BaseDirectory, "SyleMex.dll"));
     }
 
-    /// <summary>Loads the plugin, starts a world with a local player and runs one frame.</summary>
+    /// <summary>
+    /// Loads the plugin, ends any world a test left, sets every option back to its default, then
+    /// starts a world with a local player and runs one frame.
+    /// </summary>
     public static Player StartWorld()
     {
         Load();
-        Engine.Reset();
+        WorldSetup.EndWorld();
+        foreach (FieldInfo field in typeof(Configs).GetFields(BindingFlags.Static | BindingFlags.Public))
+            if (field.GetValue(null) is ConfigEntryBase entry) entry.BoxedValue = entry.DefaultValue;
         Player player = WorldSetup.StartWorld();
         Engine.RunFrames();
         return player;

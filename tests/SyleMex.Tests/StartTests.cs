@@ -5,6 +5,7 @@ using BepInEx.Bootstrap;
 using BepInEx.Configuration;
 using HarmonyLib;
 using UnityEngine;
+using UnityEngine.PostProcessing;
 using Xunit;
 
 namespace SyleMex.Tests;
@@ -43,12 +44,18 @@ public class StartTests
     }
 
     [Fact]
-    public void WorldStartsRunsFramesAndEnds()
+    public void EachWorldStartRunsThePluginsWorldHooks()
     {
-        Player player = Host.StartWorld();
-        Assert.Same(player, Player.m_localPlayer);
-        Engine.RunFrames(10);
-        WorldSetup.EndWorld();
-        Assert.False(Player.m_localPlayer);
+        for (int world = 0; world < 2; world++)
+        {
+            Player player = Host.StartWorld();
+            Assert.Same(player, Player.m_localPlayer);
+            // CameraRules.RemoveDirt runs when the world starts.
+            Assert.Equal(0f, GameCamera.instance.GetComponent<PostProcessingBehaviour>().profile.bloom.m_Settings.lensDirt.intensity);
+            Engine.RunFrames(10);
+            WorldSetup.EndWorld();
+            Assert.False(Player.m_localPlayer);
+            Assert.True(Plugin.Instance);
+        }
     }
 }
