@@ -37,6 +37,9 @@ public partial class Humanoid : Character
 
     public Inventory GetInventory() => m_inventory;
 
+    // The weapon in hand: hand items take the right hand (below); tools and other items are no weapon.
+    public ItemData GetCurrentWeapon() => m_rightItem != null && m_rightItem.IsWeapon() ? m_rightItem : null;
+
     public void GiveDefaultItems()
     {
         foreach (GameObject prefab in m_defaultItems) m_inventory.AddItem(prefab.GetComponent<ItemDrop>().m_itemData.Clone());
