@@ -73,8 +73,7 @@ internal static class AmmoCount
     /// </summary>
     private static ItemData GetAmmo(Player player, string ammoType)
     {
-        bool Fits(ItemData item) => item.m_shared.m_ammoType == ammoType
-            && item.m_shared.m_itemType is ItemData.ItemType.Ammo or ItemData.ItemType.AmmoNonEquipable;
+        bool Fits(ItemData item) => item.IsItemType(ItemData.ItemType.Ammo) && item.m_shared.m_ammoType == ammoType;
 
         List<ItemData> items = player.GetInventory().GetAllItems();
         return items.Find(item => item.m_equipped && Fits(item)) ?? items.Find(Fits);

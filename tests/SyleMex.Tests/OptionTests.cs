@@ -48,8 +48,10 @@ public class OptionTests
         Assert.Same(wood.GetIcon(), ammo.Find("icon").GetComponent<Image>().sprite);
         Assert.Equal("130", ammo.Find("amount").GetComponent<TMP_Text>().text);
 
-        // A weapon that is no bow or crossbow shows nothing; so does a bow with no ammo.
-        player.EquipItem(inventory.GetAllItems().Find(i => i.m_shared.m_name == "$item_knifeflint"));
+        // A weapon that is no bow or crossbow shows nothing, even one naming that ammo type; so does a bow with no ammo.
+        ItemData staff = inventory.AddItem("StaffFireball", 1, 1, 0, 0, "");
+        staff.m_shared.m_ammoType = bow.m_shared.m_ammoType;
+        player.EquipItem(staff);
         Engine.RunFrames();
         Assert.False(ammo.gameObject.activeSelf);
         player.EquipItem(bow);
