@@ -39,7 +39,7 @@ public static class Engine
         }
     }
 
-    // Destroys every object but the kept ones at once (OnDisable/OnDestroy run), forgets loaded assets (they stay usable) and resets Time and Input.
+    // Destroys every object but the kept ones at once (OnDisable/OnDestroy run), forgets loaded assets (they stay usable) and resets Time's frame step and Input.
     public static void Reset()
     {
         try
@@ -275,7 +275,8 @@ public static class Time
     public static int frameCount { get; private set; }
 
     internal static void Advance(float dt) { time += dt; frameCount++; }
-    internal static void Reset() { time = deltaTime = unscaledDeltaTime = 0; frameCount = 0; }
+    // Time runs on across a world's end, as the engine's clock runs on across a scene change; only the frame step resets.
+    internal static void Reset() => deltaTime = unscaledDeltaTime = 0;
 }
 
 public static class Input
