@@ -79,6 +79,17 @@ internal static class NoticeBiome
         }
     }
 
+    [HarmonyPostfix]
+    [HarmonyPatch(typeof(Player), nameof(Player.TeleportTo))]
+    private static void Player_TeleportTo(Player __instance, bool __result)
+    {
+        // The player has not moved yet: its position gives the biome from before the teleport.
+        if (__result && Configs.NoticeShowBiome.Value.HasFlag(BiomeNoticeType.Teleport))
+        {
+            __instance.ShowBiomeMessage(WorldGenerator.instance.GetBiomeSector(__instance.transform.position));
+        }
+    }
+
     [HarmonyPrefix]
     [HarmonyPatch(typeof(MessageHud), nameof(MessageHud.ShowBiomeFoundMsg))]
     private static void MessageHud_ShowBiomeFoundMsg(ref bool __runOriginal)
