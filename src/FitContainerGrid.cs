@@ -362,11 +362,11 @@ internal static class FitContainerGrid
             return false;
 
         // The rotated container spans the last m_height player columns. With GridWidth 8, m_height
-        // 6 and previous x 5: edge 2, deviation 3, so the selected row is 6 - 3 = 3.
+        // 6 and previous x 5: edge 2, deviation 3, so y = 6 - 1 - 3 = 2, screen column 3.
         var gridRightEdge = __instance.m_playerGrid.GridWidth - __instance.m_containerGrid.m_height;
         var selected = __instance.m_containerGrid.SelectionGridPosition;
         var deviation = Mathf.Max(0, previousGridPosition.x - gridRightEdge);
-        selected.y = __instance.m_containerGrid.m_height - System.Math.Min(deviation, __instance.m_containerGrid.m_height - 1);
+        selected.y = __instance.m_containerGrid.m_height - 1 - System.Math.Min(deviation, __instance.m_containerGrid.m_height - 1);
         selected.x = 0;
         __instance.m_containerGrid.SetGamepadSelection(selected);
         __instance.SetActiveGroup(__instance.m_activeGroup - 1, true);
