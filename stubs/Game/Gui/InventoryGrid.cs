@@ -33,6 +33,8 @@ public partial class InventoryGrid : MonoBehaviour
     public Action<Vector2i> m_onMoveToLowerGrid;
 
     InventoryElement m_pressed, m_hovered;
+    // The frame a selection last moved to the other grid: that grid doesn't move it again on the same press.
+    static int s_handoverFrame = -1;
 
     public Inventory GetInventory() => m_inventory;
 
@@ -45,7 +47,7 @@ public partial class InventoryGrid : MonoBehaviour
     public void UpdateInventory(Inventory inventory, Player player, ItemDrop.ItemData dragItem)
     {
         m_inventory = inventory;
-        UpdateGamepad();
+        if (s_handoverFrame != Engine.frame) UpdateGamepad();
         UpdateGui(player, dragItem);
     }
 
@@ -177,12 +179,12 @@ public partial class InventoryGrid : MonoBehaviour
             m_selected.x = Mathf.Min(m_width - 1, m_selected.x + 1);
         if (ZInput.GetButtonDown("JoyDPadUp") || ZInput.GetButtonDown("JoyLStickUp"))
         {
-            if (m_selected.y - 1 < 0) m_onMoveToUpperGrid?.Invoke(m_selected);
+            if (m_selected.y - 1 < 0) { m_onMoveToUpperGrid?.Invoke(m_selected); s_handoverFrame = Engine.frame; }
             else m_selected.y = m_selected.y - 1;
         }
         if (ZInput.GetButtonDown("JoyDPadDown") || ZInput.GetButtonDown("JoyLStickDown"))
         {
-            if (m_selected.y + 1 > m_height - 1) m_onMoveToLowerGrid?.Invoke(m_selected);
+            if (m_selected.y + 1 > m_height - 1) { m_onMoveToLowerGrid?.Invoke(m_selected); s_handoverFrame = Engine.frame; }
             else m_selected.y = m_selected.y + 1;
         }
         if (ZInput.GetButtonDown("JoyButtonA"))
