@@ -182,7 +182,7 @@ namespace SyleMex.Section {
         tooltip.Set(topic, text, anchor, fixedPosition);
         ITooltipData tipData;
         if (tradeItem.m_prefab) {
-          tipData = new TooltipDataItem(tradeItem.m_prefab.m_itemData, false, -1);
+          tipData = new TooltipDataItem(tradeItem.m_prefab.m_itemData, false, tradeItem.m_stack);
         } else {
           // Without a prefab, the summary is the vanilla text and the detail comes from the trade
           // item's tooltip.

@@ -90,12 +90,12 @@ internal static class TooltipSummary
     public static bool IsFeatureEnabled => Configs.TooltipDisplayMode.Value != TooltipStyle.Detailed;
 
     /// <summary>
-    /// Zero values are dropped, so a stat the item lacks never gets an icon. In Detailed mode
+    /// Zero values are dropped, so a stat the item lacks never gets an icon. In Abstract mode
     /// nothing is added and false is returned. Numbers use "0.#": 12 gives "12", 3.14 gives "3.1".
     /// </summary>
     internal static bool Add(List<string> list, string emoji, float value, string suffix = null, UIColor color = null)
     {
-        if (value == 0 || Configs.TooltipDisplayMode.Value == TooltipStyle.Detailed)
+        if (value == 0 || Configs.TooltipDisplayMode.Value == TooltipStyle.Abstract)
             return false;
         suffix ??= string.Empty;
         list.Add(IconText(emoji, $"{value:0.#}{suffix}", color));
@@ -515,8 +515,8 @@ internal static class TooltipSummary
 
         string CombineIcons(List<string> list)
         {
-            // In Detailed mode every icon row is empty.
-            if (Configs.TooltipDisplayMode.Value == TooltipStyle.Detailed)
+            // In Abstract mode every icon row is empty.
+            if (Configs.TooltipDisplayMode.Value == TooltipStyle.Abstract)
                 return string.Empty;
             if (list.Count > 0)
                 hasIcons = true;

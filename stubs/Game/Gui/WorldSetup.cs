@@ -248,6 +248,7 @@ public static partial class WorldSetup
         gui.m_tabUpgrade = Add<Button>("Upgrade", tabs);
         gui.m_craftingStationIcon = Img("StationIcon", gui.m_crafting);
         gui.m_craftingStationName = Text("StationName", gui.m_crafting);
+        gui.m_craftingStationName.font = new TMP_FontAsset { name = "Norse" };
         gui.m_repairButton = Add<Button>("RepairButton", gui.m_crafting, 60f, 60f);
         RectTransform recipeList = Node("RecipeList", gui.m_crafting, 250f, 400f);
         gui.m_recipeListRoot = Node("ListRoot", recipeList, 0f, 0f);
