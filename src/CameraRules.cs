@@ -185,6 +185,7 @@ internal static class CameraRules
         private static Vector2 _origAnchorMin;
         private static Vector2 _origAnchorMax;
         private static Vector2 _origPivot;
+        private static Vector2 _origPosition;
 
         [HarmonyPostfix]
         [HarmonyPatch(typeof(Hud), nameof(Hud.UpdateShipHud))]
@@ -218,6 +219,7 @@ internal static class CameraRules
                 _origAnchorMin = shipControls.anchorMin;
                 _origAnchorMax = shipControls.anchorMax;
                 _origPivot = shipControls.pivot;
+                _origPosition = shipControls.anchoredPosition;
                 _isOriginalSaved = true;
             }
 
@@ -236,6 +238,7 @@ internal static class CameraRules
             rt.anchorMax = _origAnchorMax;
             rt.anchorMin = _origAnchorMin;
             rt.pivot = _origPivot;
+            rt.anchoredPosition = _origPosition;
             _isModified = false;
         }
     }
