@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using BepInEx;
 using BepInEx.Bootstrap;
@@ -16,12 +17,21 @@ internal static class Host
 {
     private static bool _loaded;
 
+    /// <summary>Every option's value and the LOD bias right after the plugin loaded, before any test changed them.</summary>
+    public static (object Default, object Value)[] OptionsAtLoad { get; private set; }
+    public static float LodBiasAtLoad { get; private set; }
+
+    private static ConfigEntryBase[] Options => typeof(Configs).GetFields(BindingFlags.Static | BindingFlags.Public)
+        .Select(f => f.GetValue(null)).OfType<ConfigEntryBase>().ToArray();
+
     public static void Load()
     {
         if (_loaded) return;
         _loaded = true;
         Paths.ConfigPath = Path.Combine(Path.GetTempPath(), "SyleMex.Tests", Guid.NewGuid().ToString("N"));
         Chainloader.Start(Path.Combine(AppContext.BaseDirectory, "SyleMex.dll"));
+        OptionsAtLoad = Options.Select(e => (e.DefaultValue, e.BoxedValue)).ToArray();
+        LodBiasAtLoad = QualitySettings.lodBias;
     }
 
     /// <summary>
@@ -32,8 +42,7 @@ internal static class Host
     {
         Load();
         WorldSetup.EndWorld();
-        foreach (FieldInfo field in typeof(Configs).GetFields(BindingFlags.Static | BindingFlags.Public))
-            if (field.GetValue(null) is ConfigEntryBase entry) entry.BoxedValue = entry.DefaultValue;
+        foreach (ConfigEntryBase entry in Options) entry.BoxedValue = entry.DefaultValue;
         Player player = WorldSetup.StartWorld();
         Engine.RunFrames();
         return player;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using BepInEx.Bootstrap;
-using BepInEx.Configuration;
 using HarmonyLib;
 using UnityEngine;
 using UnityEngine.PostProcessing;
@@ -36,11 +35,9 @@ public class StartTests
         Assert.NotEmpty(expected);
         Assert.Empty(expected.Except(applied).Select(m => $"{m.DeclaringType!.Name}.{m.Name}"));
 
-        ConfigEntryBase[] entries = typeof(Configs).GetFields(BindingFlags.Static | BindingFlags.Public)
-            .Select(f => f.GetValue(null)).OfType<ConfigEntryBase>().ToArray();
-        Assert.True(entries.Length > 40);
-        Assert.All(entries, e => Assert.Equal(e.DefaultValue, e.BoxedValue));
-        Assert.Equal(5f, QualitySettings.lodBias);
+        Assert.True(Host.OptionsAtLoad.Length > 40);
+        Assert.All(Host.OptionsAtLoad, o => Assert.Equal(o.Default, o.Value));
+        Assert.Equal(5f, Host.LodBiasAtLoad);
     }
 
     [Fact]
