@@ -63,7 +63,8 @@ public class TMP_InputField : Selectable
     public int characterLimit;
     public bool restoreOriginalTextOnEscape = true;
     public bool isFocused { get; private set; }
-    public void ActivateInputField() => isFocused = true;
+    // Like the engine: an inactive or non-interactable field takes no focus.
+    public void ActivateInputField() { if (isActiveAndEnabled && interactable) isFocused = true; }
     public void DeactivateInputField() => isFocused = false;
     public UnityEvent<string> onValueChanged = new(), onSubmit = new();
 }

@@ -161,6 +161,7 @@ public partial class ZInput
         ("Block", KeyCode.Mouse1), ("AltPlace", KeyCode.LeftShift),
         ("JoyButtonA", KeyCode.JoystickButton0), ("JoyButtonB", KeyCode.JoystickButton1), ("JoyButtonY", KeyCode.JoystickButton3),
         ("JoyTabLeft", KeyCode.JoystickButton4), ("JoyTabRight", KeyCode.JoystickButton5), ("JoyLStick", KeyCode.JoystickButton8),
+        ("JoyLBumper", KeyCode.JoystickButton4), ("JoyRBumper", KeyCode.JoystickButton5),
         ("JoyDPadUp", KeyCode.JoystickButton10), ("JoyDPadDown", KeyCode.JoystickButton11),
         ("JoyDPadLeft", KeyCode.JoystickButton12), ("JoyDPadRight", KeyCode.JoystickButton13),
         ("JoyLStickUp", KeyCode.JoystickButton14), ("JoyLStickDown", KeyCode.JoystickButton15),
