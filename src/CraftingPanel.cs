@@ -920,8 +920,8 @@ namespace SyleMex.Section
         
         /// <summary>
         /// The tooltip is rebuilt only when the item, detail mode or multicraft state changes, or
-        /// while at a station without a tooltip object. It is not created before InventoryGui's
-        /// second shown frame.
+        /// while there is no tooltip object. It is not created before InventoryGui's second shown
+        /// frame.
         /// </summary>
         static void UpdateSelectedItemInfo_KBM(ItemDrop.ItemData? item)
         {
@@ -931,8 +931,7 @@ namespace SyleMex.Section
                 return;
             }
 
-            bool inWindow       = Player.m_localPlayer.m_inCraftingStation, 
-                 panelReady     = !inWindow || inWindow && _itemInfoTooltip_KBM;
+            bool panelReady     = _itemInfoTooltip_KBM;
                 
             var stateHash = (item, TooltipSummary.IsDetailMode(), IsMulticraftPressed);
 
