@@ -237,7 +237,7 @@ public static partial class WorldSetup
         gui.m_containerGrid = Grid("ContainerGrid", gui.m_container, elementPrefab, containerGroup, containerScroll);
         gui.m_containerName = Text("container_name", gui.m_container);
         gui.m_takeAllButton = Add<Button>("TakeAll", gui.m_container, 120f, 40f);
-        Text("Text", gui.m_takeAllButton.transform);
+        Text("Text", gui.m_takeAllButton.transform).text = Localization.instance.Localize("$inventory_takeall");
 
         gui.m_crafting = Node("Crafting", screen, 600f, 600f);
         gui.m_crafting.anchoredPosition = new Vector2(-650f, 0f);

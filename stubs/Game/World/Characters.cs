@@ -330,6 +330,25 @@ public partial class PlayerProfile
 {
     public string m_playerName = "Player";
     public bool m_firstSpawn = true;
+    // The saved player data: unique keys and the inventory (null for a character never saved).
+    public Dictionary<string, string> m_uniqueKeys = new();
+    public List<ItemData> m_inventory;
+
+    // Gives the player its saved keys and, when saved, its inventory in place of the one it has, equipping what was equipped.
+    public void LoadPlayerData(Player player)
+    {
+        foreach (KeyValuePair<string, string> key in m_uniqueKeys) player.m_uniqueKeyValues[key.Key] = key.Value;
+        if (m_inventory == null) return;
+        player.GetInventory().m_inventory.Clear();
+        foreach (ItemData saved in m_inventory)
+        {
+            ItemData item = saved.Clone();
+            item.m_equipped = false;
+            player.GetInventory().m_inventory.Add(item);
+            if (saved.m_equipped) player.EquipItem(item, false);
+        }
+        player.GetInventory().Changed();
+    }
 }
 
 public partial class Skills : MonoBehaviour

@@ -29,7 +29,7 @@ public partial class Game : MonoBehaviour
         if (instance == this) instance = null;
     }
 
-    // Makes the local player at spawnPoint (replacing one that exists) and runs its OnSpawned.
+    // Makes the local player at spawnPoint (replacing one that exists), loads the profile's player data into it and runs its OnSpawned.
     [MethodImpl(MethodImplOptions.NoInlining)]
     public Player SpawnPlayer(Vector3 spawnPoint, bool spawnValkyrie = false)
     {
@@ -37,6 +37,7 @@ public partial class Game : MonoBehaviour
         Player player = WorldSetup.CreatePlayer();
         player.transform.position = spawnPoint;
         Player.m_localPlayer = player;
+        m_playerProfile.LoadPlayerData(player);
         player.OnSpawned(spawnValkyrie);
         return player;
     }
