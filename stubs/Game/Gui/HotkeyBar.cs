@@ -75,19 +75,7 @@ public partial class HotkeyBar : MonoBehaviour
             element.m_used = true;
             element.m_icon.gameObject.SetActive(true);
             element.m_icon.sprite = item.GetIcon();
-            float maxDurability = item.GetMaxDurability();
-            bool worn = item.m_shared.m_useDurability && item.m_durability < maxDurability;
-            element.m_durability.gameObject.SetActive(worn);
-            if (worn && item.m_durability <= 0f)
-            {
-                element.m_durability.SetValue(1f);
-                element.m_durability.SetColor(Color.red);
-            }
-            else if (worn)
-            {
-                element.m_durability.SetValue(item.m_durability / maxDurability);
-                element.m_durability.ResetColor();
-            }
+            element.m_durability.ShowDurability(item);
             element.m_equiped.SetActive(item.m_equipped);
             element.m_queued.SetActive(false);
             element.m_amount.gameObject.SetActive(item.m_shared.m_maxStackSize > 1);

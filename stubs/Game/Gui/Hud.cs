@@ -115,6 +115,24 @@ public partial class GuiBar : MonoBehaviour
 
     public float GetSmoothValue() => m_value;
 
+    // An item's durability: hidden while whole, full and red when broken.
+    public void ShowDurability(ItemDrop.ItemData item)
+    {
+        float maxDurability = item.GetMaxDurability();
+        bool worn = item.m_shared.m_useDurability && item.m_durability < maxDurability;
+        gameObject.SetActive(worn);
+        if (worn && item.m_durability <= 0f)
+        {
+            SetValue(1f);
+            SetColor(Color.red);
+        }
+        else if (worn)
+        {
+            SetValue(item.m_durability / maxDurability);
+            ResetColor();
+        }
+    }
+
     public void SetWidth(float width)
     {
         Init();

@@ -112,19 +112,7 @@ public partial class InventoryGrid : MonoBehaviour
             element.m_icon.enabled = true;
             element.m_icon.sprite = item.GetIcon();
             element.m_icon.color = item == dragItem ? Color.gray : Color.white;
-            float maxDurability = item.GetMaxDurability();
-            bool worn = item.m_shared.m_useDurability && item.m_durability < maxDurability;
-            element.m_durability.gameObject.SetActive(worn);
-            if (worn && item.m_durability <= 0f)
-            {
-                element.m_durability.SetValue(1f);
-                element.m_durability.SetColor(Color.red);
-            }
-            else if (worn)
-            {
-                element.m_durability.SetValue(item.m_durability / maxDurability);
-                element.m_durability.ResetColor();
-            }
+            element.m_durability.ShowDurability(item);
             element.m_equiped.enabled = player && item.m_equipped;
             element.m_noteleport.enabled = !item.m_shared.m_teleportable;
             element.m_food.enabled = IsFood(item);
