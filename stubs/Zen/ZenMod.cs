@@ -1,7 +1,10 @@
-// Replacement for the Zen helper library, written from the mod's calls: the plugin base class and its world hooks.
+// Replacement for the Zen helper library, written from the mod's calls: the plugin base class, its own words and its world hooks.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Text.Json;
 using BepInEx;
 using HarmonyLib;
 using Zen.Lib.Events;
@@ -30,12 +33,25 @@ public abstract class ZenMod : BaseUnityPlugin
         Mods.RemoveAll(m => !m);
         Mods.Add(this);
         SetInstance();
+        AddWords();
         HarmonyFix.Apply();
         if (!Harmony.HasAnyPatches(HarmonyId)) new Harmony(HarmonyId).CreateClassProcessor(typeof(ZenHooks)).Patch();
 
         Setup();
         string guid = Info.Metadata.GUID;
         if (!Harmony.HasAnyPatches(guid)) new Harmony(guid).PatchAll(GetType().Assembly);
+    }
+
+    // The plugin's own words, an embedded resource ending in English.json (key to text), join the game's localization.
+    void AddWords()
+    {
+        Assembly assembly = GetType().Assembly;
+        foreach (string name in assembly.GetManifestResourceNames().Where(n => n.EndsWith("English.json")))
+        {
+            using Stream stream = assembly.GetManifestResourceStream(name)!;
+            foreach (var (key, text) in JsonSerializer.Deserialize<Dictionary<string, string>>(stream))
+                Localization.instance.AddWord(key, text);
+        }
     }
 
     [HarmonyPatch]

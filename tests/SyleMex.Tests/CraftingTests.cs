@@ -74,7 +74,7 @@ public class CraftingTests
 
         Assert.Equal(new[] { "Everything", "Weapons", "Ammo", "Armor", "Shields", "Magic", "Tools", "Food" }, Groups());
         Transform weapons = Gui.m_recipeListRoot.Find("Weapons");
-        Assert.Equal("$CraftGroup_Weapons", weapons.Find("name").GetComponent<TMP_Text>().text);
+        Assert.Equal("Weapons", weapons.Find("name").GetComponent<TMP_Text>().text);
         Assert.Equal("BattleAxe", weapons.Find("icon").GetComponent<Image>().sprite.name);
         // Craftable first, then by group; one cell per variant; five cells a row.
         Assert.Equal(new[]

@@ -205,13 +205,13 @@ public class InventoryTests
         InventoryGui gui = InventoryGui.instance;
         gui.Show(box);
         Engine.RunFrames(1);
-        Assert.Equal("$inventory_take_stacks".Localize(), Label());
+        Assert.Equal("Take stacks", Label());
         gui.OnTakeAll();
         Assert.Equal(6, inv.GetAllItems().Single(i => i.m_dropPrefab.name == "CookedMeat").m_stack);
         Assert.Equal(new[] { "Stone", "Wood", "Bronze", "Resin" }, Names(chest));
 
         Engine.RunFrames(1);
-        Assert.Equal("$inventory_take_weight".Localize(), Label());
+        Assert.Equal("Take weight", Label());
         int changes = 0;
         chest.m_onChanged += () => changes++;
         inv.m_onChanged += () => changes += 10;
