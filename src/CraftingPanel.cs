@@ -742,6 +742,7 @@ namespace SyleMex.Section
         /// </summary>
         public static void Shutdown()
         {
+            ZenMod<Plugin>.Instance.RegisterInputs -= ResetInfoPanel_KBM;
             if (!_craftingGrid)
                 return;
 

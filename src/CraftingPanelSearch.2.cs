@@ -143,10 +143,10 @@ internal static class CraftingPanelSearch
   }
 
   /// <summary>
-  /// Matches word prefixes: "iron" finds "Iron sword" but "sword" does not find "Broadsword".
+  /// Matches from word starts: "iron" and "iron sw" find "Iron sword" but "sword" does not find "Broadsword".
   /// </summary>
   internal static bool IsMatch(string text) =>
-    text.Localize().ToLower().Split(' ').Any(word => word.Trim().StartsWith(_searchText));
+    $" {text.Localize().ToLower()}".Contains($" {_searchText}");
 
   private static void UpdateCraftingPanel()
   {
@@ -163,7 +163,7 @@ internal static class CraftingPanelSearch
   [HarmonyPatch(typeof(InventoryGui), "Update")]
   private static void InventoryGui_Update(InventoryGui __instance)
   {
-    if (!IsConfigValid) return;
+    if (!IsConfigValid || !_search) return;
 
     if (!InventoryGui.IsVisible()) return;
 
@@ -189,7 +189,7 @@ internal static class CraftingPanelSearch
   [HarmonyPatch(typeof(InventoryGui), "UpdateRecipe")]
   private static void InventoryGui_UpdateRecipe()
   {
-    if (!IsConfigValid) return;
+    if (!IsConfigValid || !_search) return;
 
     // While focused, chat, block, console, escape or inventory leaves the field; otherwise the
     // chat key focuses it when no other text input or menu is open.

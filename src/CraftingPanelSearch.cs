@@ -24,9 +24,9 @@ namespace SyleMex.Section
 
     internal static bool MatchesSearch(string text)
     {
-      // Each word of the localized text is prefix-matched against the lowercased filter, so
-      // "Bronze mace" matches "mac" but not "ace".
-      return text.Localize().ToLower().Split(' ').Any(word => word.Trim().StartsWith(_searchText));
+      // The lowercased filter must start at a word of the localized text, so "Bronze mace"
+      // matches "mac" and "bronze ma" but not "ace".
+      return $" {text.Localize().ToLower()}".Contains($" {_searchText}");
     }
 
     private static bool IsConfigValid
@@ -141,7 +141,7 @@ namespace SyleMex.Section
     [HarmonyPrefix, HarmonyPatch(typeof(InventoryGui), nameof(InventoryGui.Update))]
     private static void InventoryGui_Update(InventoryGui __instance)
     {
-      if (!IsConfigValid) return;
+      if (!IsConfigValid || !_search) return;
       if (!InventoryGui.IsVisible()) return;
 
       // Display search only in crafting station menu
@@ -161,7 +161,7 @@ namespace SyleMex.Section
     [HarmonyPostfix, HarmonyPatch(typeof(InventoryGui), nameof(InventoryGui.UpdateRecipe))]
     private static void InventoryGui_UpdateRecipe()
     {
-      if (!IsConfigValid) return;
+      if (!IsConfigValid || !_search) return;
 
       // Disable input focus when "Chat", "Block", "Console" "Escape" or "Inventory" action button is pressed
       if (_search?.isFocused ?? false)
@@ -178,7 +178,7 @@ namespace SyleMex.Section
     [HarmonyPostfix, HarmonyPatch(typeof(InventoryGui), nameof(InventoryGui.Show))]
     private static void InventoryGui_Show()
     {
-      if (!IsConfigValid) return;
+      if (!IsConfigValid || !_search) return;
       // The filter is kept when the same station is reopened and cleared only when the station
       // changes.
       if (CraftingPanel.IsStationChanged)
