@@ -69,8 +69,8 @@ internal static class CraftingPanel
 	private static bool _isItemInfoTooltipVisible_KBM;
 	private static ItemData? _lastSelectedItem_KBM;
 	private static Vector2 _craftTypeTextOrigPos;
-	private const float CraftTypeTextVanillaOffsetY = 20f;
-	private const float CraftTypeTextOffsetY = -150f;
+	private const float CraftTypeTextVanillaPosY = 20f;
+	private const float CraftTypeTextPosY = -150f;
 	private static int _lastObjectDBRecipesCount;
 	private static bool? _isShowCraftingGrid;
 
@@ -465,8 +465,7 @@ internal static class CraftingPanel
 			GameObject element = UnityEngine.Object.Instantiate(gui.m_recipeElementPrefab, gui.m_recipeListRoot);
 			element.SetActive(true);
 			element.name = group.ToString();
-			var elementRect = (RectTransform)element.transform;
-			elementRect.anchoredPosition = new Vector2(0, index * -gui.m_recipeListSpace);
+			((RectTransform)element.transform).anchoredPosition = new Vector2(0, index * -gui.m_recipeListSpace);
 			element.transform.Find("name").GetComponent<TMP_Text>().text = $"$CraftGroup_{group}".Localize();
 			element.transform.Find("icon").GetComponent<Image>().sprite = CraftGroups[group].Icon;
 			element.transform.Find("Durability").gameObject.SetActive(false);
@@ -558,16 +557,14 @@ internal static class CraftingPanel
 		craftPanel.sizeDelta = sizeDelta;
 
 		Logging<Plugin>.Info("Resize the right panel");
-		RectTransform rightPanel = _rightPanel;
 		sizeDelta = _rightPanel.sizeDelta;
 		sizeDelta.y = 490;
-		rightPanel.sizeDelta = sizeDelta;
+		_rightPanel.sizeDelta = sizeDelta;
 
 		Logging<Plugin>.Info("Resize the left panel");
-		RectTransform leftPanel = _leftPanel;
 		sizeDelta = _leftPanel.sizeDelta;
 		sizeDelta.y = 490;
-		leftPanel.sizeDelta = sizeDelta;
+		_leftPanel.sizeDelta = sizeDelta;
 
 		// Read after the left panel is resized, so the group list never gets shorter than the new
 		// visible height.
@@ -598,7 +595,7 @@ internal static class CraftingPanel
 
 		Logging<Plugin>.Info("Resize the progress bar to fit the new button shape");
 		// Resize the progress bar to fit the new button shape
-		var rect = (RectTransform)gui.m_craftProgressPanel;
+		var rect = gui.m_craftProgressPanel;
 		rect.anchoredPosition = Vector2.zero;
 		sizeDelta = rect.offsetMax;
 		sizeDelta.x = 0;
@@ -648,9 +645,9 @@ internal static class CraftingPanel
 			_itemInfoTooltip_KBM = UnityEngine.Object.Instantiate(TooltipFormat.TooltipPrefab, _craftingGrid.m_tooltipAnchor);
 			_itemInfoTooltip_KBM.name = "SyleMex_ItemInfoTooltip_KBM";
 			_itemInfoTooltip_KBM.transform.localPosition = Configs.CraftPanelInfoPosition.Value;
-			var itemInfoTooltip_KBM = (RectTransform)_itemInfoTooltip_KBM.transform.GetChild(0);
-			itemInfoTooltip_KBM.gameObject.AddOutline(4f, UIColor.ValheimTooltipTitle);
-			itemInfoTooltip_KBM.gameObject.GetComponent<Image>().material = Zen.Lib.UI.Materials.LitPanel;
+			var frame = (RectTransform)_itemInfoTooltip_KBM.transform.GetChild(0);
+			frame.gameObject.AddOutline(4f, UIColor.ValheimTooltipTitle);
+			frame.gameObject.GetComponent<Image>().material = Zen.Lib.UI.Materials.LitPanel;
 		}
 		if (item == null)
 		{
@@ -711,9 +708,9 @@ internal static class CraftingPanel
 		if (!ItemRecipeData[item].Recipe.m_requireOnlyOneIngredient) return;
 		__runOriginal = false;
 			
-		string topic = item.GetTooltip();
-		topic += $"\n\n<color={UIColor.ValheimTooltipTitle}><align=center>$inventory_onlyoneingredient</align></color>".Localize();
-		tooltip.Set(item.m_shared.m_name, topic, __instance.m_tooltipAnchor);
+		string text = item.GetTooltip();
+		text += $"\n\n<color={UIColor.ValheimTooltipTitle}><align=center>$inventory_onlyoneingredient</align></color>".Localize();
+		tooltip.Set(item.m_shared.m_name, text, __instance.m_tooltipAnchor);
 		item.SetTooltipExtra("$inventory_onlyoneingredient");
 	}
 
@@ -754,12 +751,12 @@ internal static class CraftingPanel
 		_isItemInfoTooltipVisible_KBM = item is not null;
 	}
 
-	internal static bool IsRecipeSelected(ItemData itm)
+	internal static bool IsRecipeSelected(ItemData item)
 	{
-		if (itm == null) return false;
+		if (item == null) return false;
 		Recipe selectedRecipe = InventoryGui.instance.m_selectedRecipe.Recipe;
 		int selectedVariant = InventoryGui.instance.m_selectedVariant;
-		return selectedRecipe == ItemRecipeData[itm].Recipe && selectedVariant == itm.m_variant;
+		return selectedRecipe == ItemRecipeData[item].Recipe && selectedVariant == item.m_variant;
 	}
 
 	[HarmonyPostfix]
@@ -785,9 +782,9 @@ internal static class CraftingPanel
 	private static IEnumerable<CodeInstruction> Player_GetAvailableRecipes(IEnumerable<CodeInstruction> codes)
 	{
 		MethodInfo methodToReplace = AccessTools.Method(typeof(Player), nameof(Player.RequiredCraftingStation));
-		Func<Player, Recipe, int, bool, bool> methodReplacement = MyRequiredCraftingStation;
+		Func<Player, Recipe, int, bool, bool> methodReplacement = RequiredCraftingStationOrAnyKnown;
 		// Every call to RequiredCraftingStation inside GetAvailableRecipes is routed to
-		// MyRequiredCraftingStation, which has the same arguments with the player passed as the
+		// RequiredCraftingStationOrAnyKnown, which has the same arguments with the player passed as the
 		// first one.
 		return Transpilers.MethodReplacer(codes, methodToReplace, methodReplacement.Method);
 	}
@@ -816,7 +813,7 @@ internal static class CraftingPanel
 	private static IEnumerable<InventoryGui.RecipeDataPair> SortCraftRecipes(this IEnumerable<InventoryGui.RecipeDataPair> recipes)
 	{
 		Logging<Plugin>.Info("Sort crafting group recipes");
-		int Priority(InventoryGui.RecipeDataPair recipeData)
+		int Neutral(InventoryGui.RecipeDataPair recipeData)
 		{
 			return 0;
 		}
@@ -828,7 +825,7 @@ internal static class CraftingPanel
 			return recipeData.CanCraft && Configs.CraftPanelSortCraftable.Value && !IsNoCraftCost;
 		}
 
-		CraftGroup GetGroupIndex(InventoryGui.RecipeDataPair recipeData)
+		CraftGroup GetFirstGroup(InventoryGui.RecipeDataPair recipeData)
 		{
 			// Return the first group the recipe is in after the Everything group
 			return RecipeToGroups[recipeData.Recipe].First(g => g != CraftGroup.Everything);
@@ -880,7 +877,7 @@ internal static class CraftingPanel
 					}
 			}
 
-			int swSortValue = itemAnimation switch
+			int animationRank = itemAnimation switch
 			{
 				"knife_stab" => 1,
 				"dual_knives" => 2,
@@ -888,14 +885,14 @@ internal static class CraftingPanel
 				"greatsword" => 4,
 				_ => 0
 			};
-			if (swSortValue <= 0)
+			if (animationRank <= 0)
 			{
 				return itemAnimation;
 			}
 
 			// A two-digit string keeps these four animations in their numeric order when compared
 			// as text, ahead of any other animation names.
-			return swSortValue.ToString("00");
+			return animationRank.ToString("00");
 		}
 
 		string AmmoType(InventoryGui.RecipeDataPair recipeData)
@@ -929,7 +926,7 @@ internal static class CraftingPanel
 			return (DamagePerHit, SpiritPerHit, recipeData.Recipe.m_minStationLevel);
 		}
 
-		(bool NoBlock, float TimeSec, float MinDmg, float MaxDmg) GetShield(InventoryGui.RecipeDataPair recipeData)
+		(bool NoParryBonus, float NegativeParryBonus, float BlockPower, float DeflectionForce) GetShield(InventoryGui.RecipeDataPair recipeData)
 		{
 			if (!recipeData.IsInGroups(CraftGroup.Shields, CraftGroup.Weapons, CraftGroup.Magic))
 			{
@@ -937,13 +934,13 @@ internal static class CraftingPanel
 			}
 
 			ItemData itemData = recipeData.Recipe.m_item.m_itemData;
-			float MaxForce = itemData.GetDeflectionForce();
-			float MinForce = itemData.GetBaseBlockPower();
-			float TimeSec = itemData.m_shared.m_timedBlockBonus;
+			float deflectionForce = itemData.GetDeflectionForce();
+			float blockPower = itemData.GetBaseBlockPower();
+			float parryBonus = itemData.m_shared.m_timedBlockBonus;
 
 			// Tuples compare element by element: shields with a timed block bonus come before
 			// those without one, and a larger bonus comes first because it is negated.
-			return (TimeSec == 0, -TimeSec, MinForce, MaxForce);
+			return (parryBonus == 0, -parryBonus, blockPower, deflectionForce);
 		}
 
 		float GetArmor(InventoryGui.RecipeDataPair recipeData)
@@ -973,11 +970,11 @@ internal static class CraftingPanel
 		}
 
 
-		(string, int) ReqAmount(InventoryGui.RecipeDataPair recipeData)
+		(string, int) NameAmount(InventoryGui.RecipeDataPair recipeData)
 		{
-			string reqName = recipeData.Recipe.m_item.m_itemData.GetName().Localize();
-			var reqAmount = recipeData.Recipe.m_amount;
-			return (reqName, reqAmount);
+			string itemName = recipeData.Recipe.m_item.m_itemData.GetName().Localize();
+			var amount = recipeData.Recipe.m_amount;
+			return (itemName, amount);
 		}
 
 
@@ -985,7 +982,7 @@ internal static class CraftingPanel
 		// to the ingredient amount.
 		return recipes
               .OrderByDescending(Craftable)
-              .ThenBy(GetGroupIndex)
+              .ThenBy(GetFirstGroup)
               .ThenBy(SkillType)
               .ThenBy(ItemAnimation)
               .ThenBy(GetItemType)
@@ -998,8 +995,8 @@ internal static class CraftingPanel
               .ThenBy(data => data.Recipe.m_item.m_itemData.m_shared.m_attackStatusEffect?.m_category)
               .ThenBy(data => data.Recipe.m_item.m_itemData.m_shared.m_equipStatusEffect?.m_category)
               .ThenBy(WorkBench)
-              .ThenBy(ReqAmount)
-              .ThenBy(Priority);
+              .ThenBy(NameAmount)
+              .ThenBy(Neutral);
 	}
 
 	private static void SelectGroup(CraftGroup? group)
@@ -1064,9 +1061,9 @@ internal static class CraftingPanel
 		}
 		if (!Configs.CraftPanelEnabled.Value) return;
 		__instance.m_variantButton.gameObject.SetActive(false);
-		// In the craft tab the upgrade notice moves down by 150, below the enlarged icon area; in
-		// other tabs it sits 20 above its original position.
-		float pos = __instance.InCraftTab() ? CraftTypeTextOffsetY : CraftTypeTextVanillaOffsetY;
+		// In the craft tab the upgrade notice sits at y -150, below the enlarged icon area; in
+		// other tabs at y 20.
+		float pos = __instance.InCraftTab() ? CraftTypeTextPosY : CraftTypeTextVanillaPosY;
 		__instance.m_itemCraftType.rectTransform.anchoredPosition = _craftTypeTextOrigPos with { y = pos };
 	}
 
@@ -1258,18 +1255,18 @@ internal static class CraftingPanel
 			return list.Contains(itemPrefabName) || list.Any(pattern => IsSuffixMatch(pattern) || IsPrefixMatch(pattern));
 		}
 
-		bool RemoveItem(CraftGroup group)
+		bool IsExcludedFromGroup(CraftGroup group)
 		{
-			bool ret = ExplicitGroupAssignment.TryGetValue(group, out HashSet<string> list) && list.Contains($"-{itemPrefabName}");
-			if (ret) Logging<Plugin>.Info($"Remove item: {itemPrefabName} from group {group}");
-			return ret;
+			bool isExcluded = ExplicitGroupAssignment.TryGetValue(group, out HashSet<string> list) && list.Contains($"-{itemPrefabName}");
+			if (isExcluded) Logging<Plugin>.Info($"Remove item: {itemPrefabName} from group {group}");
+			return isExcluded;
 		}
 
-		bool ExplicitItem(CraftGroup group)
+		bool IsExplicitlyInGroup(CraftGroup group)
 		{
-			bool ret = ExplicitGroupAssignment.TryGetValue(group, out HashSet<string> list) && ContainsItem(list);
-			if (ret) Logging<Plugin>.Info($"Explicit item: {itemPrefabName} in group {group}");
-			return ret;
+			bool isExplicit = ExplicitGroupAssignment.TryGetValue(group, out HashSet<string> list) && ContainsItem(list);
+			if (isExplicit) Logging<Plugin>.Info($"Explicit item: {itemPrefabName} in group {group}");
+			return isExplicit;
 		}
 
 		AddItem(CraftGroup.Everything);
@@ -1278,11 +1275,11 @@ internal static class CraftingPanel
 		foreach (CraftGroup group in groups)
 		{
 			// Filter group negative matches
-			if (RemoveItem(group)) continue;
+			if (IsExcludedFromGroup(group)) continue;
 			// Explicit matches
 			if (ContainsItem(AllExplicitAssignmentPatterns))
 			{
-				if (!ExplicitItem(group)) continue;
+				if (!IsExplicitlyInGroup(group)) continue;
 				AddItem(group);
 				isItemAssigned = true;
 				continue;
@@ -1301,7 +1298,7 @@ internal static class CraftingPanel
 		}
 	}
 
-	internal static bool MyRequiredCraftingStation(Player player, Recipe recipe, int qualityLevel, bool checkLevel)
+	internal static bool RequiredCraftingStationOrAnyKnown(Player player, Recipe recipe, int qualityLevel, bool checkLevel)
 	{
 		// Without the option, or while standing at a station, the vanilla check runs unchanged.
 		if (!Configs.CraftPanelShowAnyKnownStation.Value || player.GetCurrentCraftingStation()) return player.RequiredCraftingStation(recipe, qualityLevel, checkLevel);

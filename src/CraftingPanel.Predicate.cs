@@ -77,7 +77,7 @@ namespace SyleMex.Section
             };
 
             // Only used to sort, so keep the values independent of the animation names
-            int swing = anim switch
+            int animationRank = anim switch
             {
                 "knife_stab" => 1,
                 "dual_knives" => 2,
@@ -87,7 +87,7 @@ namespace SyleMex.Section
             };
 
             // Known animations become fixed two-digit strings; any other name is returned as is.
-            return swing > 0 ? $"{swing:00}" : anim;
+            return animationRank > 0 ? $"{animationRank:00}" : anim;
         }
 
         static string AmmoTypeSortKey(InventoryGui.RecipeDataPair recipeData) => !recipeData.IsInGroups(CraftGroup.Ammo)
@@ -105,8 +105,8 @@ namespace SyleMex.Section
                 ? new ValueTuple<float, float, int>(0, 0, 0)
                 : (item.GetDamage() is var damage && damage.GetTotalPhysicalDamage() + damage.GetTotalElementalDamage() is var total &&
                    damage.m_spirit + damage.m_poison is var magical &&
-                   recipeData.Recipe.m_minStationLevel is var distance
-                    ? (total, magical, distance)
+                   recipeData.Recipe.m_minStationLevel is var minStationLevel
+                    ? (total, magical, minStationLevel)
                     : (0, 0, 0));
 
         /// <summary>
@@ -114,7 +114,7 @@ namespace SyleMex.Section
         /// higher bonus earlier; block power and deflection force follow, ascending. Groups without
         /// blocking get zeros.
         /// </summary>
-        static (bool isNone, float block, float parry, float armor) BlockSortKey(InventoryGui.RecipeDataPair recipeData) =>
+        static (bool noParryBonus, float negativeParryBonus, float blockPower, float deflectionForce) BlockSortKey(InventoryGui.RecipeDataPair recipeData) =>
             !recipeData.IsInGroups(CraftGroup.Shields, CraftGroup.Weapons, CraftGroup.Magic)
                 ? (false, 0, 0, 0)
                 : (recipeData.Recipe.m_item.m_itemData is var item && item.GetDeflectionForce() is var deflectionForce &&
@@ -157,13 +157,13 @@ namespace SyleMex.Section
         /// <summary>
         /// Throws for an item not in the current grid.
         /// </summary>
-        static bool IsSelectedVariant(ItemDrop.ItemData itm)
+        static bool IsSelectedVariant(ItemDrop.ItemData item)
         {
-            if (itm is null) return false;
+            if (item is null) return false;
 
-            Recipe recipe = InventoryGui.instance.m_selectedRecipe.Recipe;
-            int variant = InventoryGui.instance.m_selectedVariant;
-            return recipe == ItemRecipeData[itm].Recipe && variant == itm.m_variant;
+            Recipe selectedRecipe = InventoryGui.instance.m_selectedRecipe.Recipe;
+            int selectedVariant = InventoryGui.instance.m_selectedVariant;
+            return selectedRecipe == ItemRecipeData[item].Recipe && selectedVariant == item.m_variant;
         }
     }
 }

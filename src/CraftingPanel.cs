@@ -376,11 +376,11 @@ namespace SyleMex.Section
             parent.sizeDelta = new Vector2(-160f, 70f);
 
             Logging<Plugin>.Info("Resize the progress bar to fit the new button shape");
-            RectTransform component = (RectTransform) instance.m_craftProgressPanel;
-            component.anchoredPosition = Vector2.zero;
-            component.offsetMax = new Vector2(0.0f, component.offsetMax.y);
-            component.offsetMin = new Vector2(0.0f, component.offsetMin.y);
-            component.sizeDelta = new Vector2(180f, component.sizeDelta.y);
+            RectTransform progressPanel = instance.m_craftProgressPanel;
+            progressPanel.anchoredPosition = Vector2.zero;
+            progressPanel.offsetMax = new Vector2(0.0f, progressPanel.offsetMax.y);
+            progressPanel.offsetMin = new Vector2(0.0f, progressPanel.offsetMin.y);
+            progressPanel.sizeDelta = new Vector2(180f, progressPanel.sizeDelta.y);
             instance.m_craftProgressBar.SetWidth(180f);
 
             Logging<Plugin>.Info("Move the requirements panel down and align the right margin");
@@ -700,9 +700,8 @@ namespace SyleMex.Section
                 for (int variant = 0; variant < showVariants; variant++)
                 {
                     ItemDrop.ItemData itemData = GetRecipeItemClone(recipe, variant);
-                    // Cells fill row by row, 5 columns matching DefaultWidth: index 12 lands at
-                    // (2, 2).
-                    itemData.m_gridPos = new Vector2i(index % 5, index / 5);
+                    // Cells fill row by row, DefaultWidth columns: index 12 lands at (2, 2).
+                    itemData.m_gridPos = new Vector2i(index % DefaultWidth, index / DefaultWidth);
 
                     if (Logging<Plugin>.IsEnabled)
                         Logging<Plugin>.Debug($"Item: {itemData.GetPrefabName()} Index: {index} Variant: {variant} GridPos: {itemData.m_gridPos} Icons: {itemData.m_shared.m_icons.Length}");
@@ -891,13 +890,13 @@ namespace SyleMex.Section
 
         internal static bool IsSelectedItem(ItemDrop.ItemData item)
         {
-            InventoryGui inventory =  InventoryGui.instance;
+            InventoryGui gui =  InventoryGui.instance;
 
-            if (!inventory.m_selectedRecipe.Recipe)
+            if (!gui.m_selectedRecipe.Recipe)
                 return false;
 
-            return inventory.m_selectedRecipe.Recipe == ItemRecipeData[item].Recipe &&
-                   inventory.m_selectedVariant == item.m_variant;
+            return gui.m_selectedRecipe.Recipe == ItemRecipeData[item].Recipe &&
+                   gui.m_selectedVariant == item.m_variant;
         }
 
         internal static void SelectItem(ItemDrop.ItemData item) => SelectItem(item, true);
@@ -934,12 +933,12 @@ namespace SyleMex.Section
 
             bool panelReady     = _itemInfoTooltip_KBM;
                 
-            var stateHash = (item, TooltipSummary.IsDetailMode(), IsMulticraftPressed);
+            var state = (item, TooltipSummary.IsDetailMode(), IsMulticraftPressed);
 
-            if (stateHash == _itemStateLastSelected_KBM && panelReady)
+            if (state == _itemStateLastSelected_KBM && panelReady)
                 return;
 
-            _itemStateLastSelected_KBM = stateHash;
+            _itemStateLastSelected_KBM = state;
 
             // @formatter:off
             // Create UI if not done before
@@ -1077,9 +1076,9 @@ namespace SyleMex.Section
                 foreach (Recipe recipe in recipes)
                 {
                     // With the no-craft-cost world key, every recipe is marked craftable.
-                    bool flag = allRecipes || Player.m_localPlayer.HaveRequirements(recipe, false, 1, 1);
+                    bool canCraft = allRecipes || Player.m_localPlayer.HaveRequirements(recipe, false, 1, 1);
 
-                    InventoryGui.instance.AddRecipeToList(Player.m_localPlayer, recipe, null, flag);
+                    InventoryGui.instance.AddRecipeToList(Player.m_localPlayer, recipe, null, canCraft);
 
                     ActiveGroups.UnionWith(RecipeToGroups[recipe]);
                 }
@@ -1169,8 +1168,8 @@ namespace SyleMex.Section
         static (ItemDrop.ItemData? selected, bool info, bool multi) _itemStateLastSelected_KBM;
 
         static Vector2 _craftTypeTextOrigPos;
-        const float CraftTypeTextVanillaOffsetY = 20f;
-        const float CraftTypeTextOffsetY = -150f;
+        const float CraftTypeTextVanillaPosY = 20f;
+        const float CraftTypeTextPosY = -150f;
 
         static bool FocusOn(ItemDrop.ItemData item)
         {
@@ -1242,11 +1241,11 @@ namespace SyleMex.Section
             if (!__runOriginal)
                 return;
 
-            bool flag = true;
+            bool hasInterfaceElement = true;
             if (__instance.m_availableRecipes.Count > 0)
-                flag = __instance.m_availableRecipes[0].InterfaceElement;
+                hasInterfaceElement = __instance.m_availableRecipes[0].InterfaceElement;
 
-            __runOriginal = flag;
+            __runOriginal = hasInterfaceElement;
         }
 
         [HarmonyPostfix, HarmonyPatch(typeof(Player), nameof(Player.ToggleNoPlacementCost))]
@@ -1268,10 +1267,10 @@ namespace SyleMex.Section
         }
 
         /// <summary>
-        /// Priority 800 runs ahead of prefixes at normal priority.
+        /// Priority.First runs ahead of prefixes at normal priority.
         /// </summary>
         [HarmonyPrefix, HarmonyPatch(typeof(InventoryGui), nameof(InventoryGui.Awake))]
-        [HarmonyPriority(800)]
+        [HarmonyPriority(Priority.First)]
         static void InventoryGui_Awake(InventoryGui __instance)
         {
             if (!Configs.CraftPanelEnabled.Value)
@@ -1422,10 +1421,9 @@ namespace SyleMex.Section
             __instance.m_variantButton.gameObject.SetActive(false);
 
             // Move the craft type text in case we selected a new item
-            float offset = __instance.InCraftTab() ? CraftTypeTextOffsetY : CraftTypeTextVanillaOffsetY;
-            // Only y is replaced; x keeps the saved original. The two constants are absolute y
-            // values, not offsets.
-            __instance.m_itemCraftType.rectTransform.anchoredPosition = _craftTypeTextOrigPos with {y = offset};
+            float posY = __instance.InCraftTab() ? CraftTypeTextPosY : CraftTypeTextVanillaPosY;
+            // Only y is replaced; x keeps the saved original.
+            __instance.m_itemCraftType.rectTransform.anchoredPosition = _craftTypeTextOrigPos with {y = posY};
 
             if (__instance.InCraftTab())
             {
