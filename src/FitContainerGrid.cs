@@ -50,9 +50,9 @@ internal static class FitContainerGrid
 
         var grid = __instance.InitContainerGrid(); // calls are not stateless, so call it in prefix
         // Only listed prefabs are scaled. Others keep the scale of 1 that Hide restores.
-        if (container && container.m_piece && RescaledContainers.TryGetValue(container.m_piece.GetPrefabName(), out var transform))
+        if (container && container.m_piece && RescaledContainers.TryGetValue(container.m_piece.GetPrefabName(), out var rescale))
         {
-            var (scale, _) = transform;
+            var (scale, _) = rescale;
             grid.m_gridRoot.localScale = Vector3.one * scale;
         }
     }
@@ -69,9 +69,9 @@ internal static class FitContainerGrid
         if (InventoryGui.instance.m_firstContainerUpdate)
         {
             var container = InventoryGui.instance.m_currentContainer;
-            if (container && container.m_piece && RescaledContainers.TryGetValue(container.m_piece.GetPrefabName(), out var transform))
+            if (container && container.m_piece && RescaledContainers.TryGetValue(container.m_piece.GetPrefabName(), out var rescale))
             {
-                var (_, isRotated) = transform;
+                var (_, isRotated) = rescale;
                 if (isRotated)
                     __instance.RotateGrid(true);
             }
@@ -118,10 +118,10 @@ internal static class FitContainerGrid
             return; // grid rotation already set correctly
 
         grid.m_gridRoot.rotation = rotation;
-        foreach (Transform item in grid.m_gridRoot)
+        foreach (Transform slot in grid.m_gridRoot)
         {
             // Sets world rotation to identity so each slot stays upright inside the turned parent.
-            item.rotation = Quaternion.identity;
+            slot.rotation = Quaternion.identity;
         }
     }
 

@@ -43,25 +43,25 @@ internal static class InvStackColor
             .InstructionEnumeration();
     }
 
-    internal static string ZenItemStatusColorize(string s, object arg0, object arg1)
+    internal static string ZenItemStatusColorize(string format, object arg0, object arg1)
     {
         // With colouring off, the output matches the original string.Format call.
-        if (!Configs.ItemStackColorApply.Value) return string.Format(s, arg0, arg1);
+        if (!Configs.ItemStackColorApply.Value) return string.Format(format, arg0, arg1);
 
         // Both arguments are boxed ints at this call site, so unboxing to int is valid.
-        int int0 = (int)arg0;
-        int int1 = (int)arg1;
+        int stackSize = (int)arg0;
+        int maxStackSize = (int)arg1;
 
         UIColor color = UIColor.White;
 
         // A count of zero or less, or one above the maximum, is shown in red.
-        if (int0 <= 0) color = UIColor.Red;
-        else if (int0 > int1) color = UIColor.Red;
-        else if (int0 == int1) color = (UIColor)Configs.ItemStackColorFull.Value;
-        else if (int0 < int1) color = (UIColor)Configs.ItemStackColorPartial.Value;
+        if (stackSize <= 0) color = UIColor.Red;
+        else if (stackSize > maxStackSize) color = UIColor.Red;
+        else if (stackSize == maxStackSize) color = Configs.ItemStackColorFull.Value;
+        else if (stackSize < maxStackSize) color = Configs.ItemStackColorPartial.Value;
 
         // Example: 20 of 50 with partial colour set gives "<color=X>20/50</color>"; the original
         // format string is dropped.
-        return $"<color={color}>{int0}/{int1}</color>";
+        return $"<color={color}>{stackSize}/{maxStackSize}</color>";
     }
 }

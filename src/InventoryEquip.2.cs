@@ -48,8 +48,8 @@ internal static class InventoryEquip
         "Integer values only.  Set to -1 to disable.\r\n" +
         "Be careful that every slot is assigned to a different grid position.");
 
-      SlotPositionsByType[itemType] = new((Vector2)config.Value);
-      config.SettingChanged += (_,_) => SlotPositionsByType[itemType] = new((Vector2)config.Value);
+      SlotPositionsByType[itemType] = new(config.Value);
+      config.SettingChanged += (_,_) => SlotPositionsByType[itemType] = new(config.Value);
     }
   }
 
@@ -78,10 +78,10 @@ internal static class InventoryEquip
 
   private static void SwapPosition(ItemDrop.ItemData item, ItemDrop.ItemData existingItem)
   {
-    var pos1 = existingItem.m_gridPos;
-    var pos2 = item.m_gridPos;
-    existingItem.m_gridPos = pos2;
-    item.m_gridPos = pos1;
+    var existingItemPosition = existingItem.m_gridPos;
+    var itemPosition = item.m_gridPos;
+    existingItem.m_gridPos = itemPosition;
+    item.m_gridPos = existingItemPosition;
   }
 
 

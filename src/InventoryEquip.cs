@@ -36,9 +36,9 @@ internal static class InventoryEquip
     // while enumerating its keys throws in .NET Framework.
     foreach (var type in SlotPositionsByType.Keys.ToArray())
     {
-      var slotVector2i = SlotPositionsByType[type];
+      var position = SlotPositionsByType[type];
       var configEntry = Config.Define(false, sectionName, $"Assigned Slot {type}", 
-        new Vector2(slotVector2i.x, slotVector2i.y),
+        new Vector2(position.x, position.y),
         $"The inventory slot position for {type} items when equipped.\r\nInteger values only.  Set to -1 to disable.\r\nBe careful that every slot is assigned to a different grid position.");
       SlotPositionsByType[type] = new Vector2i(configEntry.Value);
       // Each loop pass captures its own type, so the handler updates only the entry for its own
@@ -77,11 +77,11 @@ internal static class InventoryEquip
   /// </summary>
   private static void SwapPosition(ItemDrop.ItemData item, ItemDrop.ItemData existingItem)
   {
-    var currentItemPosition = existingItem.m_gridPos;
-    var existingItemPosition = item.m_gridPos;
+    var existingItemPosition = existingItem.m_gridPos;
+    var itemPosition = item.m_gridPos;
 
-    existingItem.m_gridPos = existingItemPosition;
-    item.m_gridPos = currentItemPosition;
+    existingItem.m_gridPos = itemPosition;
+    item.m_gridPos = existingItemPosition;
   }
 
   [HarmonyPrefix]

@@ -42,12 +42,10 @@ internal static class InventoryRules
 
             // A new filtered list is returned, so StackAll never sees the excluded items and
             // cannot pull from them.
-            List<ItemDrop.ItemData> items = inventory.GetAllItems()
+            return inventory.GetAllItems()
                 .Where(item => item.m_gridPos.y > hotbarRow)
                 .Where(item => !excludeEquip || !item.IsEquipable())
                 .ToList();
-
-            return items;
         }
 
         // IL patching to call our version of GetAllItems.

@@ -48,7 +48,7 @@ internal static class InventoryRules
       var hotbarRow = Configs.StackingExcludeHotbar.Value ? 0 : -1;
 
       // Additional excluding of equipable items
-      var excludeEquip = Configs.StackingExcludeEquipable.Value ? true : false;
+      var excludeEquip = Configs.StackingExcludeEquipable.Value;
 
       return inventory.GetAllItems()
         .Where(item => item.m_gridPos.y > hotbarRow)
@@ -132,11 +132,11 @@ internal static class InventoryRules
       case DropStyle.Vanilla:
         break;
       case DropStyle.CameraDirection:
-        var t = player.transform;
+        var transform = player.transform;
         // Y is zeroed so the player only turns horizontally. This runs as a prefix so the drop
         // uses the new facing.
-        t.forward = GameCamera.instance.transform.forward with { y = 0f };
-        player.SetLookDir(t.forward);
+        transform.forward = GameCamera.instance.transform.forward with { y = 0f };
+        player.SetLookDir(transform.forward);
         player.FaceLookDirection();
         break;
       default:
@@ -163,9 +163,9 @@ internal static class InventoryRules
   [HarmonyPatch(typeof(Player), nameof(Player.OnSpawned))]
   private static void Player_OnSpawned(Player __instance)
   {
-    var val = Configs.InventoryRowsDefault.Value;
+    var defaultRows = Configs.InventoryRowsDefault.Value;
     // -1 disables this setting.
-    if (val == -1)
+    if (defaultRows == -1)
       return;
     
     // An existing key is kept, so the config only affects characters that don't have one yet.
@@ -173,9 +173,9 @@ internal static class InventoryRules
       Logging<Plugin>.Message($"Ignoring config {Configs.InventoryRowsDefault.Definition.Key}, key already exists: invrows");
     else
     {
-      Logging<Plugin>.Message($"Set default inventory rows: {val}");
+      Logging<Plugin>.Message($"Set default inventory rows: {defaultRows}");
       // Stored as the setting plus one, e.g. 2 is stored as 3.
-      __instance.AddUniqueKeyValue("invrows", val + 1);
+      __instance.AddUniqueKeyValue("invrows", defaultRows + 1);
     }
   }
 

@@ -35,26 +35,26 @@ internal static class InventoryStackAmountText
   [UsedImplicitly]
   private static IEnumerable<CodeInstruction> Transpiler(IEnumerable<CodeInstruction> codes)
   {
-    // C# string Format method perecomputes the arguments, so this doesn't require a Calli to work with
-    string ForamtMatch(string s, object arg0, object arg1)
+    // C# string Format method precomputes the arguments, so this doesn't require a Calli to work with
+    string FormatStackAmount(string format, object arg0, object arg1)
     {
       // The casts unbox ints, so the replaced call must receive boxed ints in this order: stack,
       // then max.
       var stackSize = (int)arg0;
       var maxStackSize = (int)arg1;
-      var colorString = UIColor.White;
+      var color = UIColor.White;
       var stackFull = false;
 
       // Zero or below, and anything above the max, are always red.
       if (stackSize <= 0)
-        colorString = UIColor.Red;
+        color = UIColor.Red;
       else if (stackSize > maxStackSize)
-        colorString = UIColor.Red;
+        color = UIColor.Red;
       else if (stackSize < maxStackSize)
-        colorString = Configs.ItemStackColorPartial.Value;
+        color = Configs.ItemStackColorPartial.Value;
       else if (stackSize == maxStackSize)
       {
-        colorString = Configs.ItemStackColorFull.Value;
+        color = Configs.ItemStackColorFull.Value;
         stackFull = true;
       }
 
@@ -73,10 +73,10 @@ internal static class InventoryStackAmountText
       if (!Configs.ItemStackColorApply.Value)
         return stackString;
 
-      return $"<color={colorString}>{stackString}</color>";
+      return $"<color={color}>{stackString}</color>";
     }
 
-    var vanillaMatch = DeclaredMethod(typeof(string), nameof(string.Format), new[] { typeof(string), typeof(object), typeof(object) });
+    var stringFormat = DeclaredMethod(typeof(string), nameof(string.Format), new[] { typeof(string), typeof(object), typeof(object) });
     // Matches the Format call right after m_maxStackSize is loaded and boxed, and swaps only the
     // call. The arguments stay on the stack, and the original format string is ignored. If the IL
     // no longer matches, patching throws instead of silently doing nothing.
@@ -84,10 +84,10 @@ internal static class InventoryStackAmountText
         .MatchEndForward(
           new CodeMatch(OpCodes.Ldfld, DeclaredField(typeof(ItemDataShared), nameof(ItemDataShared.m_maxStackSize))),
           new CodeMatch(OpCodes.Box), // int to object
-          new CodeMatch(OpCodes.Call, vanillaMatch)
+          new CodeMatch(OpCodes.Call, stringFormat)
         )
         .ThrowIfInvalid("Unable to match IL")
-        .Set(OpCodes.Call, ((Func<string, object, object, string>)ForamtMatch).Method)
+        .Set(OpCodes.Call, ((Func<string, object, object, string>)FormatStackAmount).Method)
         .InstructionEnumeration();
   }
 }

@@ -53,7 +53,7 @@ internal static class InventoryTakeAll
         // The mode is recomputed each frame so the button label matches what a click would do.
         _takeMode = GetMoveMode(playerInv, containerInv);
 
-        string expression = _takeMode switch
+        string labelKey = _takeMode switch
         {
             TakeMode.Stacks => "$inventory_take_stacks",
             TakeMode.Weight => "$inventory_take_weight",
@@ -66,7 +66,7 @@ internal static class InventoryTakeAll
             _takeAllButtonLabel = inventoryGui.m_takeAllButton.GetComponentInChildren<TMP_Text>();
         }
             
-        _takeAllButtonLabel.text = expression.Localize();
+        _takeAllButtonLabel.text = labelKey.Localize();
     }
 
     #endregion

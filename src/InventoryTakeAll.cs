@@ -42,17 +42,17 @@ internal static class InventoryTakeAll
             return;
         }
 
-        Inventory source = Player.m_localPlayer.GetInventory();
-        Inventory destination = gui.m_currentContainer.GetInventory();
-        if (source == null || destination == null)
+        Inventory playerInv = Player.m_localPlayer.GetInventory();
+        Inventory containerInv = gui.m_currentContainer.GetInventory();
+        if (playerInv == null || containerInv == null)
         {
             return;
         }
 
         // Hud_Update passes the player's inventory first, so inside GetMoveMode destInv is the
         // player and sourceInv the container.
-        _takeMode = GetMoveMode(source, destination);
-        string button = _takeMode switch
+        _takeMode = GetMoveMode(playerInv, containerInv);
+        string labelKey = _takeMode switch
         {
             TakeMode.Stacks => "$inventory_take_stacks",
             TakeMode.Weight => "$inventory_take_weight",
@@ -66,7 +66,7 @@ internal static class InventoryTakeAll
             _takeAllButtonLabel = gui.m_takeAllButton.GetComponentInChildren<TMP_Text>();
         }
 
-        _takeAllButtonLabel!.text = button.Localize();
+        _takeAllButtonLabel!.text = labelKey.Localize();
     }
 
     [HarmonyTranspiler]

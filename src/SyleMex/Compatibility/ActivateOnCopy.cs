@@ -45,8 +45,8 @@ namespace SyleMex.Compatibility
 
         internal static void Shutdown()
         {
-            foreach (var source in ActiveTrackers.Union(SourceTrackers))
-                Destroy(source);
+            foreach (var tracker in ActiveTrackers.Union(SourceTrackers))
+                Destroy(tracker);
             ActiveTrackers.Clear();
             SourceTrackers.Clear();
         }
@@ -73,10 +73,10 @@ namespace SyleMex.Compatibility
         [HarmonyPatch(typeof(Game), nameof(Game.Update))]
         private static void Game_Update()
         {
-            foreach (var trackers in ActiveTrackers)
+            foreach (var tracker in ActiveTrackers)
             {
                 // An inactive copy does not run Awake until its object is activated here.
-                trackers.gameObject.SetActive(true);
+                tracker.gameObject.SetActive(true);
             }
         }
     }
