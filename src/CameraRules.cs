@@ -196,7 +196,7 @@ internal static class CameraRules
 
             // The threshold is compared with camera distance: MinValue never moves the controls,
             // MaxValue always does.
-            float minDistance = Configs.CameraZoomRepositionShipControls.Value switch
+            float repositionDistance = Configs.CameraZoomRepositionShipControls.Value switch
             {
                 RepositionShipControls.Never => float.MinValue,
                 RepositionShipControls.FirstPerson => 0f,
@@ -206,7 +206,7 @@ internal static class CameraRules
             };
 
             // Hidden ship HUD or camera beyond the threshold puts the original layout back.
-            if (!__instance.m_shipHudRoot.activeSelf || GameCamera.instance.m_distance > minDistance)
+            if (!__instance.m_shipHudRoot.activeSelf || GameCamera.instance.m_distance > repositionDistance)
             {
                 RestoreOriginal(shipControls);
                 return;

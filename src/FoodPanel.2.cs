@@ -42,10 +42,10 @@ internal static class FoodPanel
   /// </summary>
   internal static FoodType GetFoodType(this ItemDrop.ItemData foodItem)
   {
-    var food = foodItem.m_shared;
-    var amtHealth  = food.m_food;
-    var amtStamina = food.m_foodStamina;
-    var amtEitr    = food.m_foodEitr;
+    var shared = foodItem.m_shared;
+    var amtHealth  = shared.m_food;
+    var amtStamina = shared.m_foodStamina;
+    var amtEitr    = shared.m_foodEitr;
     if (amtHealth < amtEitr / 2f && amtStamina < amtEitr / 2f)
       return FoodType.Eitr;
     if (amtStamina < amtHealth / 2f )

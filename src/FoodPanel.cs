@@ -44,10 +44,10 @@ internal static class FoodPanel
   /// </summary>
   internal static FoodType GetFoodType(this ItemDrop.ItemData foodItem)
   {
-    var itemData = foodItem.m_shared;
-    var health = itemData.m_food;
-    var stamina = itemData.m_foodStamina;
-    var eitr = itemData.m_foodEitr;
+    var shared = foodItem.m_shared;
+    var health = shared.m_food;
+    var stamina = shared.m_foodStamina;
+    var eitr = shared.m_foodEitr;
     var divisor = Configs.ColoredFoodBySimpleMajority.Value ? 1f : 2f;
 
     if (health < eitr / divisor && stamina < eitr / divisor)
@@ -116,9 +116,9 @@ internal static class FoodPanel
         if (child.name.StartsWith("FoodPanel"))
         {
           Logging<Plugin>.Info($"Get reference to {child.name} background and border images");
-          var image = child.Find("IconBG").GetComponent<Image>();
+          var background = child.Find("IconBG").GetComponent<Image>();
           var border = child.Find("IconBG/Countdown").GetComponent<Image>();
-          FoodPanelUIs.Add((image, border));
+          FoodPanelUIs.Add((background, border));
         }
       }
       return;
@@ -127,8 +127,8 @@ internal static class FoodPanel
     foreach (var icon in Hud.instance.m_foodIcons)
     {
       Logging<Plugin>.Info($"Get reference to {icon.name} parent image (background)");
-      var image = icon.transform.parent.GetComponent<Image>();
-      FoodPanelUIs.Add((image, null));
+      var background = icon.transform.parent.GetComponent<Image>();
+      FoodPanelUIs.Add((background, null));
     }
   }
 

@@ -131,18 +131,18 @@ namespace SyleMex.Section
             if (!Configs.ShowQualityAsSymbols.Value) return;
 
             // Callers pass -1 to hide the label; 0 would still show, using the empty 0th entry.
-            uiElement.enabled = quality >= 0; // hide when 0 or below.
+            uiElement.enabled = quality >= 0;
             if (!uiElement.enabled) return;
 
-            string symBig = $"{quality}{_maxQualitySymbol}";
+            string overflow = $"{quality}{_maxQualitySymbol}";
             // A quality past the end of the table falls back to, for example, "12X".
-            string symSmall = quality < _itemQualitySymbols.Length ? _itemQualitySymbols[quality] : symBig;
+            string newText = quality < _itemQualitySymbols.Length ? _itemQualitySymbols[quality] : overflow;
 
             // An unchanged text returns early to avoid re-layout every frame. The layout below
             // only runs when the text changes.
-            if (uiElement.text == symSmall) return; // Already updated.
+            if (uiElement.text == newText) return; // Already updated.
 
-            uiElement.text = symSmall;
+            uiElement.text = newText;
             uiElement.textWrappingMode = TextWrappingModes.PreserveWhitespaceNoWrap;
 
             uiElement.color = Configs.ItemQualitySymbolColor.Value;

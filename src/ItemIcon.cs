@@ -56,16 +56,16 @@ internal static class ItemIcon
         // Example: a two-character setting gives three symbols, so 1 + 3 × 4 = 13 entries. Entry 0
         // is empty and 1–4 are one to four dots. Entry 5 is the first configured symbol, 6 is that
         // symbol plus one dot, and so on up to 12. An empty setting leaves dots only, 0 to 4.
-        string qualities = Dot + Configs.ExtraQualityLevelSym.Value;
-        maxQualitySym = qualities[^1];
+        string symbols = Dot + Configs.ExtraQualityLevelSym.Value;
+        maxQualitySym = symbols[^1];
 
         // Index 0 stays empty so the array index equals the quality level.
         List<string> result = new() { string.Empty };
-        foreach (char qSym in qualities)
+        foreach (char symbol in symbols)
         {
             for (int dots = 0; dots < MaxDots; dots++)
             {
-                result.Add(qSym + new string(Dot, dots));
+                result.Add(symbol + new string(Dot, dots));
             }
         }
 
@@ -160,7 +160,7 @@ internal static class ItemIcon
 
         // Past the end of the table, the number is shown with the last symbol, e.g. 15 followed by
         // the max symbol.
-        string overflow = $"{quality}{_maxQualitySymbol}"; // overflow flag
+        string overflow = $"{quality}{_maxQualitySymbol}";
         string newText = quality < _itemQualitySymbols.Length ? _itemQualitySymbols[quality] : overflow;
         // The styling below is applied only when the text changes.
         if (uiElement.text == newText)

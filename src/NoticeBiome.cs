@@ -17,7 +17,7 @@ namespace SyleMex.Section;
 [HarmonyPatch]
 internal static class NoticeBiome
 {
-    // this is 3 seconds after player's reticle dot line up with the glowing dot in mini map
+    // this is 3.5 seconds after player's reticle dot line up with the glowing dot in mini map
     private const float BiomeMessageDelay = 3.5f;
 
     private const double BiomeMessageCooldown = 0;

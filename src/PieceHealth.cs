@@ -26,10 +26,10 @@ internal static class NoticePieceRepair
   /// <summary>
   /// Same signature as Character.Message so the call can be swapped in place.
   /// </summary>
-  internal static void Message(Character c, MessageHud.MessageType type, string msg, int amount, Sprite icon)
+  internal static void Message(Character character, MessageHud.MessageType type, string msg, int amount, Sprite icon)
   {
     if (Configs.NoticeShowPieceRepair.Value)
-      c.Message(type, msg, amount, icon);
+      character.Message(type, msg, amount, icon);
   }
 }
 
@@ -47,8 +47,7 @@ internal static class PieceHealthColor
     if (!__instance.m_pieceHealthRoot.gameObject.activeSelf) return;
 
     // The bar value is taken as 0 to 1; 0 maps to red, 0.5 to yellow and 1 to green.
-    var trueHealth = __instance.m_pieceHealthBar.m_value;
-    __instance.m_pieceHealthBar.SetColor(AdjustColor(trueHealth));
+    __instance.m_pieceHealthBar.SetColor(AdjustColor(__instance.m_pieceHealthBar.m_value));
   }
 
   public static void ResetColor()

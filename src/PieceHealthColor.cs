@@ -50,7 +50,6 @@ internal static class PieceHealthColor
         float hue = Mathf.Clamp01(clampedValue) * 0.33333334f; // 0 for red, 0.333 for green
         float sat = Mathf.Clamp01(saturation);
         float bri = Mathf.Clamp01(brightness);
-        Color barColor = Color.HSVToRGB(hue, sat, bri);
-        return barColor;
+        return Color.HSVToRGB(hue, sat, bri);
     }
 }

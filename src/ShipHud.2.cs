@@ -11,7 +11,7 @@ internal static class ShipHud
 {
   private static Vector3            _hpBarPosDefault;
   private static Vector3            _hpBarPosShip;
-  private static (Ship, WearNTear?) Cache;
+  private static (Ship Ship, WearNTear? WearNTear) Cache;
 
   internal static void Init()
   {
@@ -33,9 +33,8 @@ internal static class ShipHud
   [HarmonyPatch(typeof(Hud), nameof(Hud.UpdateShipHud))]
   private static void Hud_UpdateShipHud(Hud __instance)
   {
-    var showSail = Configs.ShowShipSailIndicator.Value;
     // The sail indicators are hidden only when the option is off.
-    if (showSail) return;
+    if (Configs.ShowShipSailIndicator.Value) return;
     if (!__instance.m_shipHudRoot.activeSelf) return;
 
     __instance.m_fullSail.SetActive(false);
@@ -66,13 +65,13 @@ internal static class ShipHud
 
       // The cached health component is reused while the same ship is steered, avoiding a lookup
       // each frame.
-      var item2 = Cache.Item1 == ship ? Cache.Item2 : null;
-      if (!item2 && !ship.TryGetComponent(out item2))
+      var wearNTear = Cache.Ship == ship ? Cache.WearNTear : null;
+      if (!wearNTear && !ship.TryGetComponent(out wearNTear))
         return ClearCache();
 
-      Cache = (ship, item2);
+      Cache = (ship, wearNTear);
       Hud.instance.m_pieceHealthRoot.gameObject.SetActive(true);
-      Hud.instance.m_pieceHealthBar!.SetValue(item2.GetHealthPercentage());
+      Hud.instance.m_pieceHealthBar!.SetValue(wearNTear.GetHealthPercentage());
       return true;
     }
 

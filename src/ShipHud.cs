@@ -103,23 +103,23 @@ internal static class ShipHud
 			return true;
 		}
 
-		Transform selfTransform = Hud.instance.m_pieceHealthRoot.transform;
+		Transform hpBarTransform = Hud.instance.m_pieceHealthRoot.transform;
 		Transform shipTransform = Hud.instance.m_shipControlsRoot.transform;
-		Transform normTransform = Hud.instance.m_crosshair.transform.parent;
+		Transform defaultTransform = Hud.instance.m_crosshair.transform.parent;
 
-		Transform targetTransform = TryUpdateShipHP() ? shipTransform : normTransform;
+		Transform targetTransform = TryUpdateShipHP() ? shipTransform : defaultTransform;
 
 		// Reparenting happens only when the target changes, so the position is not reset every
 		// frame.
-		if (selfTransform.parent == targetTransform)
+		if (hpBarTransform.parent == targetTransform)
 		{
 			return;
 		}
 
 		// worldPositionStays is false so the local position set next is relative to the new
 		// parent.
-		selfTransform.SetParent(targetTransform, worldPositionStays: false);
-		selfTransform.localPosition = selfTransform.parent == shipTransform ? _hpBarPosShip : _hpBarPosDefault;
+		hpBarTransform.SetParent(targetTransform, worldPositionStays: false);
+		hpBarTransform.localPosition = hpBarTransform.parent == shipTransform ? _hpBarPosShip : _hpBarPosDefault;
 	}
 	#endregion
 }

@@ -17,7 +17,7 @@ internal class StatusEffectRules
   private static IEnumerable<CodeInstruction> SEMan_GetHUDStatusEffects_Transpiler(
     IEnumerable<CodeInstruction> codes)
   {
-    System.Func<StatusEffect, List<StatusEffect>, bool> Method = ShowStatusEffect;
+    System.Func<StatusEffect, List<StatusEffect>, bool> showStatusEffect = ShowStatusEffect;
 
     return new CodeMatcher(codes)
       .MatchStartForward(OpCodes.Ldloc_1,
@@ -26,7 +26,7 @@ internal class StatusEffectRules
       .ThrowIfInvalid("Unable to match IL sequence")
       .Advance(1)
       .SetAndAdvance(OpCodes.Ldarg_1, null)
-      .Set(OpCodes.Call, Method.Method)
+      .Set(OpCodes.Call, showStatusEffect.Method)
       .InstructionEnumeration();
   }
 
