@@ -138,8 +138,8 @@ namespace SyleMex.Section
 
         private (int, int) GetKey()
         {
-            Inventory bi = GetInventory();
-            return (bi.m_width, bi.m_height);
+            Inventory inv = GetInventory();
+            return (inv.m_width, inv.m_height);
         }
 
         /// <summary>
@@ -178,36 +178,36 @@ namespace SyleMex.Section
                     $"Size: {m_width}x{m_height}, InventorySize: {m_inventory.m_width}x{m_inventory.m_height}");
 
             RectTransform thisRect = (RectTransform)transform;
-            Vector2 vector = GetWidgetSize();
+            Vector2 widgetSize = GetWidgetSize();
             // This is the x offset of the first column, so that the widget is centred in this
             // rect. For example, a panel 600 wide with a widget 420 wide starts at 300 - 210 = 90.
-            Vector2 vector2 = new Vector2(thisRect.rect.width / 2f, 0f) - new Vector2(vector.x, 0f) * 0.5f;
+            Vector2 offset = new Vector2(thisRect.rect.width / 2f, 0f) - new Vector2(widgetSize.x, 0f) * 0.5f;
 
             for (int y = 0; y < m_height; y++)
             for (int x = 0; x < m_width; x++)
             {
                 // Columns step right by m_elementSpace and rows step downward, which is why y is
                 // negated. Cell (2,1) at a spacing of 70 sits at (140, -70) from the origin.
-                Vector2 vector3 = new Vector2(x * m_elementSpace, y * -m_elementSpace);
-                GameObject gameObject = Instantiate(m_elementPrefab, m_gridRoot);
-                ((RectTransform)gameObject.transform).anchoredPosition = vector2 + vector3;
+                Vector2 elementOffset = new Vector2(x * m_elementSpace, y * -m_elementSpace);
+                GameObject elementObject = Instantiate(m_elementPrefab, m_gridRoot);
+                ((RectTransform)elementObject.transform).anchoredPosition = offset + elementOffset;
 
-                UIInputHandler component = gameObject.GetComponent<UIInputHandler>();
-                component.m_onRightDown += OnRightClick;
-                component.m_onLeftDown += OnLeftClick;
+                UIInputHandler inputHandler = elementObject.GetComponent<UIInputHandler>();
+                inputHandler.m_onRightDown += OnRightClick;
+                inputHandler.m_onLeftDown += OnLeftClick;
 
                 Element element = new Element
                 {
                     m_pos = new Vector2i(x, y),
-                    m_go = gameObject,
-                    m_icon = gameObject.transform.Find("icon").GetComponent<Image>(),
-                    m_amount = gameObject.transform.Find("amount").GetComponent<TMP_Text>(),
-                    m_quality = gameObject.transform.Find("quality").GetComponent<TMP_Text>(),
-                    m_equiped = gameObject.transform.Find("equiped").GetComponent<Image>(),
-                    m_noteleport = gameObject.transform.Find("noteleport").GetComponent<Image>(),
-                    m_food = gameObject.transform.Find("foodicon").GetComponent<Image>(),
-                    m_selected = gameObject.transform.Find("selected").gameObject,
-                    m_tooltip = gameObject.GetComponent<UITooltip>()
+                    m_go = elementObject,
+                    m_icon = elementObject.transform.Find("icon").GetComponent<Image>(),
+                    m_amount = elementObject.transform.Find("amount").GetComponent<TMP_Text>(),
+                    m_quality = elementObject.transform.Find("quality").GetComponent<TMP_Text>(),
+                    m_equiped = elementObject.transform.Find("equiped").GetComponent<Image>(),
+                    m_noteleport = elementObject.transform.Find("noteleport").GetComponent<Image>(),
+                    m_food = elementObject.transform.Find("foodicon").GetComponent<Image>(),
+                    m_selected = elementObject.transform.Find("selected").gameObject,
+                    m_tooltip = elementObject.GetComponent<UITooltip>()
                 };
 
                 m_elements.Add(element);
@@ -218,8 +218,8 @@ namespace SyleMex.Section
 
                 // Removes all gameobjects that offer no value
                 // https://stackoverflow.com/a/65774181
-                foreach (Transform childGameObject in gameObject.transform)
-                    switch (childGameObject.name)
+                foreach (Transform child in elementObject.transform)
+                    switch (child.name)
                     {
                         case "icon":
                         case "amount":
@@ -230,7 +230,7 @@ namespace SyleMex.Section
                         case "selected":
                             break;
                         default:
-                            Destroy(childGameObject.gameObject);
+                            Destroy(child.gameObject);
                             break;
                     }
             }
@@ -418,8 +418,8 @@ namespace SyleMex.Section
             {
                 if (ZInput.IsGamepadActive())
                 {
-                    bool flag = m_uiGroup.IsActive && e.m_pos == m_selected;
-                    e.m_selected.SetActive(flag);
+                    bool shouldBeActive = m_uiGroup.IsActive && e.m_pos == m_selected;
+                    e.m_selected.SetActive(shouldBeActive);
                 }
 
                 // Cells are looked up only through _gridInvPosIndex, never through the Inventory.
@@ -547,9 +547,9 @@ namespace SyleMex.Section
                 Configs.CraftPanelUncraftableSymbolPosition.Value != UncraftableSymbolPosition.None;
             if (!canCraft && modIconActive)
             {
-                UIColor iconColor2 = Configs.CraftPanelUncraftableSymbolColor.Value;
+                UIColor symbolColor = Configs.CraftPanelUncraftableSymbolColor.Value;
                 var uncraftableSymbol = Configs.CraftPanelUncraftableSymbol.Value;
-                element.m_quality.text = $"<color={iconColor2}>{uncraftableSymbol}</color>";
+                element.m_quality.text = $"<color={symbolColor}>{uncraftableSymbol}</color>";
                 element.m_quality.enabled = true;
 
                 switch (Configs.CraftPanelUncraftableSymbolPosition.Value)

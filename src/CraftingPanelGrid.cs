@@ -39,7 +39,7 @@ internal class CraftingPanelGrid : InventoryGrid
 
     internal void Init(int width, int height)
     {
-        InventoryGui I = InventoryGui.instance;
+        InventoryGui gui = InventoryGui.instance;
         Logging<Plugin>.Info("Add Canvas and GraphicRaycaster optimization for large grids");
         gameObject.AddComponent<Canvas>();
         gameObject.AddComponent<GraphicRaycaster>();
@@ -48,10 +48,10 @@ internal class CraftingPanelGrid : InventoryGrid
         InitGridRoot();
 
         Logging<Plugin>.Info("Set the element prefab");
-        m_elementPrefab = I.m_playerGrid.m_elementPrefab;
+        m_elementPrefab = gui.m_playerGrid.m_elementPrefab;
 
         Logging<Plugin>.Info("Set the element space");
-        m_elementSpace = I.m_playerGrid.m_elementSpace;
+        m_elementSpace = gui.m_playerGrid.m_elementSpace;
 
         Logging<Plugin>.Info("Setup the position defaults");
         RectTransform rt = (RectTransform)transform;
@@ -66,19 +66,19 @@ internal class CraftingPanelGrid : InventoryGrid
         rt.pivot = Vector2.one * 0.5f;
 
         Logging<Plugin>.Info("Setup the tooltip anchor");
-        m_tooltipAnchor = Instantiate(I.m_playerGrid.m_tooltipAnchor, I.m_crafting, false);
+        m_tooltipAnchor = Instantiate(gui.m_playerGrid.m_tooltipAnchor, gui.m_crafting, false);
         m_tooltipAnchor.name = "SyleMex_CraftingPanelGrid_TooltipAnchor";
         // The anchor starts far to the left, off the visible panel.
         m_tooltipAnchor.anchoredPosition = new Vector2(-1000f, -70f);
 
         Logging<Plugin>.Info("Setup the UIGroupHandler");
-        m_uiGroup = I.m_crafting.GetComponent<UIGroupHandler>();
+        m_uiGroup = gui.m_crafting.GetComponent<UIGroupHandler>();
 
         Logging<Plugin>.Info("Setup the inventory for the grid");
         m_inventory = new Inventory("$hud_crafting", null, width, height);
 
         Logging<Plugin>.Info("Clone the scrollbar");
-        GameObject scrollBarClone = Instantiate(I.ContainerGrid.m_scrollbar.gameObject, transform, false);
+        GameObject scrollBarClone = Instantiate(gui.ContainerGrid.m_scrollbar.gameObject, transform, false);
         scrollBarClone.name = "ScrollBar";
         RectTransform scrollBarCloneRT = (RectTransform)scrollBarClone.transform;
         scrollBarCloneRT.anchoredPosition = new Vector2(0f, 0f);
@@ -140,9 +140,9 @@ internal class CraftingPanelGrid : InventoryGrid
         m_gridRoot = _originalGridRoot;
         
         // Destroy the templated grid items to make room for our own dynamic ones
-        foreach (Transform ourRoot in _originalGridRoot)
+        foreach (Transform child in _originalGridRoot)
         {
-            Destroy(ourRoot.gameObject);
+            Destroy(child.gameObject);
         }
         
         _originalGridRoot.gameObject.SetActive(false);
@@ -499,24 +499,24 @@ internal class CraftingPanelGrid : InventoryGrid
 
     private static void UpdateElement(InventoryElement element, ItemData item, RenderKey renderKey)
     {
-        bool can = renderKey.CanCraft;
+        bool canCraft = renderKey.CanCraft;
         // A cell is drawn at full colour when it is craftable or hovered.
-        bool isHighlighted = can || renderKey.Hovered;
+        bool isHighlighted = canCraft || renderKey.Hovered;
 
-        Color color = Color.white;
+        Color defaultLightColor = Color.white;
         // Uncraftable, unhovered icons are dimmed. For example, a brightness of 0.4 gives (0.4,
         // 0.4, 0.4, 1). A brightness of 0 or below falls back to BlackAndWhite.
-        Color backgroundColor = isHighlighted ? color : (Configs.CraftPanelUncraftableBrightness.Value > 0f ? (Color.white * Configs.CraftPanelUncraftableBrightness.Value) with { a = 1f } : BlackAndWhite);
+        Color iconColor = isHighlighted ? defaultLightColor : (Configs.CraftPanelUncraftableBrightness.Value > 0f ? (Color.white * Configs.CraftPanelUncraftableBrightness.Value) with { a = 1f } : BlackAndWhite);
         // The food icon is dimmed to 70% and the amount text to 60%, both kept fully opaque.
-        Color color2 = isHighlighted ? color : (color * 0.7f) with { a = 1f };
-        Color color3 = isHighlighted ? color : (color * 0.6f) with { a = 1f };
+        Color foodColor = isHighlighted ? defaultLightColor : (defaultLightColor * 0.7f) with { a = 1f };
+        Color amountColor = isHighlighted ? defaultLightColor : (defaultLightColor * 0.6f) with { a = 1f };
 
         element.m_equiped.enabled = renderKey.Selected;
-        element.m_icon.color = backgroundColor;
-        element.m_amount.color = color3;
+        element.m_icon.color = iconColor;
+        element.m_amount.color = amountColor;
         // This multiplies the food colour, so it relies on it having just been reset by
         // GetFoodForkColor(). Without that reset, each redraw would dim it further.
-        element.m_food.color *= color2;
+        element.m_food.color *= foodColor;
 
         // Black and white background for items that can't be crafted
         // This is done in the vanilla game by disabling any prerequisites items in the requirementList
@@ -525,10 +525,10 @@ internal class CraftingPanelGrid : InventoryGrid
         element.m_noteleport.enabled = IsUntouchedItemIndicatorEnabled && Player.m_localPlayer && !Player.m_localPlayer.IsKnownMaterial(item.GetName());
         if (element.m_noteleport.enabled)
         {
-            var color4 = Configs.CraftPanelUntouchedItemIndicatorColor.Value;
+            var indicatorColor = Configs.CraftPanelUntouchedItemIndicatorColor.Value;
             // The indicator drops to half alpha only when the cell is dimmed and brightness is
             // below 1.
-            element.m_noteleport.color = (!isHighlighted && Configs.CraftPanelUncraftableBrightness.Value < 1f) ? color4 with { a = 0.5f } : color4;
+            element.m_noteleport.color = (!isHighlighted && Configs.CraftPanelUncraftableBrightness.Value < 1f) ? indicatorColor with { a = 0.5f } : indicatorColor;
         }
 
         if (item.m_shared.m_maxStackSize > 1)
@@ -546,11 +546,11 @@ internal class CraftingPanelGrid : InventoryGrid
         element.m_quality.enabled = false;
         // The symbol appears only for uncraftable items, with a non-blank symbol and a position
         // other than None.
-        if (!can && !BepInEx.Utility.IsNullOrWhiteSpace(Configs.CraftPanelUncraftableSymbol.Value) && Configs.CraftPanelUncraftableSymbolPosition.Value != UncraftableSymbolPosition.None)
+        if (!canCraft && !BepInEx.Utility.IsNullOrWhiteSpace(Configs.CraftPanelUncraftableSymbol.Value) && Configs.CraftPanelUncraftableSymbolPosition.Value != UncraftableSymbolPosition.None)
         {
-            UIColor color4 = (UIColor)Configs.CraftPanelUncraftableSymbolColor.Value;
+            UIColor symbolColor = Configs.CraftPanelUncraftableSymbolColor.Value;
             string symbol = Configs.CraftPanelUncraftableSymbol.Value;
-            element.m_quality.text = $"<color={color4}>{symbol}</color>"; 
+            element.m_quality.text = $"<color={symbolColor}>{symbol}</color>"; 
             element.m_quality.enabled = true;
 
             switch (Configs.CraftPanelUncraftableSymbolPosition.Value)

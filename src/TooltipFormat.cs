@@ -17,13 +17,13 @@ internal static class TooltipFormat
 	{
 		// Only the prefab's first child is changed: it gets the outline, plus the title restyle
 		// when that option is on.
-		Transform tooltip = TooltipPrefab.transform.GetChild(0);
+		Transform container = TooltipPrefab.transform.GetChild(0);
 
-		tooltip.gameObject.AddOutline(2f, UIColor.DarkGray);
+		container.gameObject.AddOutline(2f, UIColor.DarkGray);
 
 		if (Configs.TooltipShowTitleNorse.Value)
 		{
-			TMP_Text title = tooltip.Find("Topic").GetComponent<TMP_Text>();
+			TMP_Text title = container.Find("Topic").GetComponent<TMP_Text>();
 			title.font = InventoryGui.instance.m_craftingStationName.font;
 			title.fontStyle = FontStyles.SmallCaps;
 			// A fixed size replaces the prefab's own size.

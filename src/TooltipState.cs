@@ -126,8 +126,8 @@ namespace SyleMex.Section {
       // Keeps the existing data while nothing has changed, so it isn't rebuilt on every call.
       if (TooltipData.ContainsKey(tooltip) && !tooltip.IsLastStateChanged()) { return; }
 
-      var isMulticraft = __instance is CraftingPanelGrid;
-      var tipData      = new TooltipDataItem(item, isMulticraft, -1);
+      var isCraftPanel = __instance is CraftingPanelGrid;
+      var tipData      = new TooltipDataItem(item, isCraftPanel, -1);
 
       tooltip.SetData(tipData);
     }
@@ -184,10 +184,10 @@ namespace SyleMex.Section {
         if (tradeItem.m_prefab) {
           tipData = new TooltipDataItem(tradeItem.m_prefab.m_itemData, false, tradeItem.m_stack);
         } else {
-          // Without a prefab, the summary is the vanilla text and the detail comes from the trade
+          // Without a prefab, the detail is the vanilla text and the summary comes from the trade
           // item's tooltip.
-          var detail = TooltipSummary.Format(tradeItem.m_tooltip, "", "").Localize();
-          tipData = new TooltipData(text, detail);
+          var summary = TooltipSummary.Format(tradeItem.m_tooltip, "", "").Localize();
+          tipData = new TooltipData(text, summary);
         }
 
         tooltip.SetData(tipData);

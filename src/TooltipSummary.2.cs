@@ -392,27 +392,27 @@ namespace SyleMex.Section
                 }
 
                 List<string> icons = new();
-                HitData.DamageTypes dtc = item.GetDamage();
+                HitData.DamageTypes dmg = item.GetDamage();
                 // For bows, crossbows and ammo the damage, slash, blunt and pierce values all show
                 // under the one ranged icon, so they can't be told apart.
-                AddIcon(icons, damageEmoji ?? Icon.Dmg, dtc.m_damage);
-                AddIcon(icons, damageEmoji ?? Icon.Slash, dtc.m_slash);
-                AddIcon(icons, damageEmoji ?? Icon.Blunt, dtc.m_blunt);
-                AddIcon(icons, Icon.Pickaxe, dtc.m_pickaxe);
+                AddIcon(icons, damageEmoji ?? Icon.Dmg, dmg.m_damage);
+                AddIcon(icons, damageEmoji ?? Icon.Slash, dmg.m_slash);
+                AddIcon(icons, damageEmoji ?? Icon.Blunt, dmg.m_blunt);
+                AddIcon(icons, Icon.Pickaxe, dmg.m_pickaxe);
                 // Pierce is shown only when it differs from pickaxe damage; when they match, the
                 // pickaxe icon stands for both.
-                if (!Mathf.Approximately(dtc.m_pickaxe, dtc.m_pierce))
+                if (!Mathf.Approximately(dmg.m_pickaxe, dmg.m_pierce))
                 {
                     // If not the same, show separately.
-                    AddIcon(icons, damageEmoji ?? Icon.Pierce, dtc.m_pierce);
+                    AddIcon(icons, damageEmoji ?? Icon.Pierce, dmg.m_pierce);
                 }
 
-                AddIcon(icons, Icon.Axe, dtc.m_chop);
-                AddIcon(icons, Icon.Fire, dtc.m_fire);
-                AddIcon(icons, Icon.Frost, dtc.m_frost);
-                AddIcon(icons, Icon.Lightning, dtc.m_lightning);
-                AddIcon(icons, Icon.Poison, dtc.m_poison);
-                AddIcon(icons, Icon.Spirit, dtc.m_spirit);
+                AddIcon(icons, Icon.Axe, dmg.m_chop);
+                AddIcon(icons, Icon.Fire, dmg.m_fire);
+                AddIcon(icons, Icon.Frost, dmg.m_frost);
+                AddIcon(icons, Icon.Lightning, dmg.m_lightning);
+                AddIcon(icons, Icon.Poison, dmg.m_poison);
+                AddIcon(icons, Icon.Spirit, dmg.m_spirit);
 
                 // item.GetDamage() does not cover the eitr, health cost of special attacks.
                 var attack = item.m_shared.m_attack ?? item.m_shared.m_secondaryAttack;

@@ -22,7 +22,7 @@ internal static class TooltipSummary
     private static readonly UIColor ColorDefaultIcon = UIColor.ValheimTooltipTitle;
 
     private static readonly UIColor ColorFooter = UIColor.ValheimBeige;
-    private static readonly UIColor ColorFooterDim = (Color)(UIColor.ValheimBeige.Color with { a = 0.2f });
+    private static readonly UIColor ColorFooterDim = UIColor.ValheimBeige.Color with { a = 0.2f };
 
     private static readonly UIColor ColorDefaultMsg = UIColor.Orange;
     private static readonly UIColor ColorDefaultMsgDim = UIColor.DarkOrange;
@@ -274,8 +274,8 @@ internal static class TooltipSummary
             var mod = item.m_shared.m_movementModifier;
             if (mod == 0)
                 return string.Empty;
-            var brakets = mod > 0 ? "+" : string.Empty;
-            string text = $"🏃 {brakets}{mod * 100}%";
+            var sign = mod > 0 ? "+" : string.Empty;
+            string text = $"🏃 {sign}{mod * 100}%";
             if (!item.m_equipped)
                 text = $"<color={ColorFooterDim}>{text}</color>";
             return text;
@@ -355,7 +355,7 @@ internal static class TooltipSummary
 
                 // The name prefix is left out for consume effects and when the item name already
                 // contains the effect name.
-                string preSetName = se == item.m_shared.m_consumeStatusEffect ||
+                string namePrefix = se == item.m_shared.m_consumeStatusEffect ||
                                       item.GetName().Localize().Contains(se.m_name.Localize())
                     ? string.Empty
                     : se.m_name + ": "; // Setting name is sometimes part of setting description
@@ -366,13 +366,13 @@ internal static class TooltipSummary
                 if (match.Success)
                 {
                     var effectDescription = match.Value;
-                    sb.Append($"\n<color={color}>{preSetName}{effectDescription}{extraInfo}</color>");
+                    sb.Append($"\n<color={color}>{namePrefix}{effectDescription}{extraInfo}</color>");
                 }
-                else if (preSetName != string.Empty)
+                else if (namePrefix != string.Empty)
                 {
                     // Without such a token, only the name prefix and set meter are shown, and
                     // nothing at all when the prefix is empty.
-                    sb.Append($"\n<color={color}>{preSetName}{extraInfo}</color>");
+                    sb.Append($"\n<color={color}>{namePrefix}{extraInfo}</color>");
                 }
             }
 
@@ -535,7 +535,7 @@ internal static class TooltipSummary
         // Inject configurable tooltip appearance delay
         static float ConfigDelay(float defaultValue) =>
             Configs.TooltipDelay.Value >= 0 ? Configs.TooltipDelay.Value / 10f : defaultValue;
-        Func<float, float> FieldProvider = ConfigDelay;
+        Func<float, float> configDelay = ConfigDelay;
 
         return new CodeMatcher(codes)
             .MatchEndForward(
@@ -543,7 +543,7 @@ internal static class TooltipSummary
                 new CodeMatch(OpCodes.Ldc_R4, 0.5f))
             .ThrowIfInvalid("Unable to match IL sequence for tooltip delay")
             .Advance(1)
-            .Insert(new CodeInstruction(OpCodes.Call, FieldProvider.Method))
+            .Insert(new CodeInstruction(OpCodes.Call, configDelay.Method))
             .InstructionEnumeration();
     }
 
@@ -557,7 +557,7 @@ internal static class TooltipSummary
         // passes through.
         bool Intercept(bool isJoyButtonYDown) => (!IsFeatureEnabled && isJoyButtonYDown);
 
-        Func<bool, bool> FieldProvider = Intercept;
+        Func<bool, bool> intercept = Intercept;
 
         // The match needs the B check, its branch and the Y check in exactly this order.
         return new CodeMatcher(codes)
@@ -571,7 +571,7 @@ internal static class TooltipSummary
                     AccessTools.DeclaredMethod(typeof(ZInput), nameof(ZInput.GetButtonDown))))
             .ThrowIfInvalid("Unable to match JoyButtonY IL sequence for tooltip style toggle")
             .Advance(1)
-            .Insert(new CodeInstruction(OpCodes.Call, FieldProvider.Method))
+            .Insert(new CodeInstruction(OpCodes.Call, intercept.Method))
             .InstructionEnumeration();
     }
 }
