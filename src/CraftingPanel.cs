@@ -234,8 +234,7 @@ namespace SyleMex.Section
         /// </summary>
         internal static bool CanCraft(ItemDrop.ItemData item)
         {
-            var r = ItemRecipeData[item];
-            return r.CanCraft || IsNoCraftCost;
+            return ItemRecipeData[item].CanCraft || IsNoCraftCost;
         }
 
         static bool InCurrentGroup(ItemDrop.ItemData? item) => item is not null && ItemRecipeData.ContainsKey(item);
